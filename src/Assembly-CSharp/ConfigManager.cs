@@ -36,9 +36,7 @@ using UnityEngine.Localization.Settings;
  * - CouponNotice
  * - OfflineContent
  */
-using PathManagerSpace;
 using UnityEngine;
-using LibAESSpace;
 using Newtonsoft.Json.Linq;
 
 public class ConfigManager : MonoBehaviour

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using PathManagerSpace;
 
 public static class ContentEvents
 {

@@ -84,7 +84,7 @@ namespace UnityEngine
         {
         }
 
-        internal static IEnumerable<T> Find<T>(bool includeInactive) where T : Object
+        public static IEnumerable<T> Find<T>(bool includeInactive) where T : Object
         {
             foreach (var go in AllObjects())
             {
@@ -182,7 +182,7 @@ namespace UnityEngine
                     if (mb.awoken && mb.enabled) Send(mb, "OnDisable");
                     mb.StopAllCoroutines();
                 }
-                if (active != go.activeInHierarchy) return;
+                if (active && !go.activeInHierarchy) return;
             }
             foreach (var child in go.transform.children.ToArray())
             {

@@ -458,7 +458,8 @@ namespace UnityEngine
             var dir = Path.GetDirectoryName(full);
             if (!Directory.Exists(dir)) return Array.Empty<string>();
             var name = Path.GetFileName(full);
-            return Directory.GetFiles(dir).Where(f => Path.GetFileNameWithoutExtension(f) == name || Path.GetFileName(f) == name + ".prefab.json");
+            return Directory.GetFiles(dir).Where(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase)
+                || Path.GetFileName(f) == name + ".prefab.json");
         }
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
@@ -752,6 +753,16 @@ namespace UnityEngine
 
         public Color[] GetPixels() => pixels.Select(c => (Color)c).ToArray();
         public Color32[] GetPixels32() => (Color32[])pixels.Clone();
+
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var block = new Color[blockWidth * blockHeight];
+            for (int j = 0; j < blockHeight; j++)
+            {
+                for (int i = 0; i < blockWidth; i++) block[j * blockWidth + i] = pixels[(y + j) * width + x + i];
+            }
+            return block;
+        }
         public Color GetPixel(int x, int y) => pixels[y * width + x];
 
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -973,6 +984,7 @@ namespace UnityEngine
         WorldSpace
     }
 
+    [RequireComponent(typeof(UI.GraphicRaycaster))]
     public class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }

@@ -457,7 +457,7 @@ public class Rollback : MonoBehaviour
         gameObject.SetActive(false);
         NoticePanel.Instance.gameObject.SetActive(true);
         NoticePanel.Instance.ChooseCase(NoticePanel.NoticeCase.Alarm);
-        NoticePanel.Instance.AlarmCodeInput(Alarm_Notice.AlarmCode.RevertToPrevious);
+        NoticePanel.Instance.AlarmCodeInput(Alarm_Notice.AlarmCode.Prepare);
 
         Debug.Log($"Rollback reasons: {selectedReasons}");
     }

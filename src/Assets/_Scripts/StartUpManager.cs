@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using SimpleJSON;
 using ManagedNativeWifi;
 using System.Net.Http;
 using Newtonsoft.Json;
@@ -163,7 +162,7 @@ public class StartUpManager : MonoBehaviour
 
                 if (doRefreshInstall)
                 {
-                    yield return contentService.RefreshInstalled(PcbSerialKey);
+                    yield return contentService.RefreshInstalled(PcbSerialKey, null);
                 }
 
                 if (doOnlineUpdate)

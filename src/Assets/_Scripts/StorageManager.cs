@@ -36,7 +36,7 @@ public class StorageManager : MonoBehaviour
     private void Start()
     {
         GetDriveSpace("C:\\");
-        string gamesFolder = PathManager.Instance.folderGames;
+        string gamesFolder = PathManager.Instance.gamesPath;
         AssignGamesFolderInfoToFields(gamesFolder);
     }
 

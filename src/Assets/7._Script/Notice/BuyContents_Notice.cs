@@ -9,7 +9,7 @@ using UnityEngine.Localization.Tables;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using QRCoder;
-using ContentsDataManager;
+using static ContentsDataManager;
 
 public class BuyContents_Notice : BaseNotice
 {

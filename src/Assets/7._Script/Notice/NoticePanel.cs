@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ContentsDataManager;
+using static ContentsDataManager;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

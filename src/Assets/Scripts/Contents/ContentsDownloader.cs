@@ -356,12 +356,12 @@ public class ContentsDownloader
                 {
                     Debug.LogWarning($"[ContentsDownloader] Failed ({attempt + 1}/{MaxRetries}): {err}");
                 },
-                onSuccess: (path, uwr, returnedInfo) =>
+                onDownloadComplete: (path, uwr, returnedInfo) =>
                 {
                     success = true;
                     onComplete?.Invoke(path, uwr, returnedInfo);
                 },
-                onPercentage: (progress, returnedInfo) =>
+                onProgress: (progress, returnedInfo) =>
                 {
                     onProgress?.Invoke(progress, returnedInfo);
                 }

@@ -210,8 +210,8 @@ namespace ContentsUpdate
                 ContentsManager.Instance.DataManager.FreeContents,
                 ContentsManager.Instance.DataManager.BuyContents,
                 installed,
-                forceFreeAllAvailable: false,
-                includeServiceInCp: true
+                removeSlave: false,
+                addMissing: true
             );
 
             RestoreThumbnails(mergedFinal, previousThumbCache);
@@ -439,8 +439,8 @@ namespace ContentsUpdate
                     ContentsManager.Instance.DataManager.FreeContents,
                     ContentsManager.Instance.DataManager.BuyContents,
                     installed,
-                    forceFreeAllAvailable: false,
-                    includeServiceInCp: true
+                    removeSlave: false,
+                    addMissing: true
                 );
 
                 Debug.Log($"[RefreshInstalled] MergeOverlay complete - count: {list.Count}");

@@ -259,7 +259,7 @@ public class ContentsManager : JobQueueRunner
                     hasError = true;
                     ContentDownloadStatus?.Invoke(err);
                 },
-                onCompleted: (localPath, uwr, inf) =>
+                onComplete: (localPath, uwr, inf) =>
                 {
                     downloadedPath = localPath;
                     ContentDownloadCount?.Invoke(info.contentName);
@@ -537,7 +537,7 @@ public class ContentsManager : JobQueueRunner
                             ContentDownloadDonwloadError?.Invoke();
                             downloadError = true; // 플래그만 설정
                         },
-                        onCompleted: (localPath, uwr, inf) =>
+                        onComplete: (localPath, uwr, inf) =>
                         {
                             downloadedLocalPath = localPath;
                         }
@@ -699,7 +699,7 @@ public class ContentsManager : JobQueueRunner
                     ContentsDetailsEvent?.Invoke($"ERROR: {err}");
                 }
             },
-            onCompleted: (localPath, uwr, returnedInfo) =>
+            onComplete: (localPath, uwr, returnedInfo) =>
             {
                 Installer.Enqueue(returnedInfo);
             }

@@ -41,7 +41,7 @@ public class UpdateStartPage : MonoBehaviour
     {
         // launcher.zip 경로 확인: Beta 빌드 우선, 없으면 Release
         string betaLauncherZip = @"C:\Gunpower_3\Gunpower\Launcher\temp\launcher.zip";
-        string releaseLauncherZip = Path.Combine(PathManager.instance.tempFolderPath, "launcher.zip");
+        string releaseLauncherZip = Path.Combine(PathManager.Instance.foldertemp, "launcher.zip");
 
         string launcherZipTemp;
         if (File.Exists(betaLauncherZip))
@@ -70,7 +70,7 @@ public class UpdateStartPage : MonoBehaviour
         string oldVersionLauncherPath = @"C:\GunPower\Gunpower\OldVersion\Launcher";
 
         // Launcher 폴더가 존재하는지 확인
-        if (Directory.Exists(PathManager.instance.launcherPath))
+        if (Directory.Exists(PathManager.Instance.launcherPath))
         {
             // 기존 launcher 파일 백업
             try
@@ -85,14 +85,14 @@ public class UpdateStartPage : MonoBehaviour
                 Directory.CreateDirectory(oldVersionLauncherPath);
 
                 // Launcher 폴더의 모든 파일을 OldVersion으로 이동
-                foreach (string file in Directory.GetFiles(PathManager.instance.launcherPath))
+                foreach (string file in Directory.GetFiles(PathManager.Instance.launcherPath))
                 {
                     string fileName = Path.GetFileName(file);
                     File.Move(file, Path.Combine(oldVersionLauncherPath, fileName));
                 }
 
                 // 하위 폴더도 이동
-                foreach (string dir in Directory.GetDirectories(PathManager.instance.launcherPath))
+                foreach (string dir in Directory.GetDirectories(PathManager.Instance.launcherPath))
                 {
                     string dirName = Path.GetFileName(dir);
                     Directory.Move(dir, Path.Combine(oldVersionLauncherPath, dirName));
@@ -125,8 +125,8 @@ public class UpdateStartPage : MonoBehaviour
         else
         {
             // Launcher 폴더가 없으면 생성
-            Directory.CreateDirectory(PathManager.instance.launcherPath);
-            Log($"[PC] Created launcher folder: {PathManager.instance.launcherPath}");
+            Directory.CreateDirectory(PathManager.Instance.launcherPath);
+            Log($"[PC] Created launcher folder: {PathManager.Instance.launcherPath}");
         }
 
         UpdateProgress(0.5f);
@@ -244,32 +244,32 @@ public class UpdateStartPage : MonoBehaviour
             }
 
             // Launcher 폴더 비우기
-            if (Directory.Exists(PathManager.instance.launcherPath))
+            if (Directory.Exists(PathManager.Instance.launcherPath))
             {
-                foreach (var file in Directory.GetFiles(PathManager.instance.launcherPath))
+                foreach (var file in Directory.GetFiles(PathManager.Instance.launcherPath))
                 {
                     File.Delete(file);
                 }
-                foreach (var dir in Directory.GetDirectories(PathManager.instance.launcherPath))
+                foreach (var dir in Directory.GetDirectories(PathManager.Instance.launcherPath))
                 {
                     Directory.Delete(dir, true);
                 }
             }
             else
             {
-                Directory.CreateDirectory(PathManager.instance.launcherPath);
+                Directory.CreateDirectory(PathManager.Instance.launcherPath);
             }
 
             // OldVersion -> Launcher로 이동
             foreach (var file in Directory.GetFiles(oldVersionLauncherPath))
             {
                 string fileName = Path.GetFileName(file);
-                File.Move(file, Path.Combine(PathManager.instance.launcherPath, fileName));
+                File.Move(file, Path.Combine(PathManager.Instance.launcherPath, fileName));
             }
             foreach (var dir in Directory.GetDirectories(oldVersionLauncherPath))
             {
                 string dirName = Path.GetFileName(dir);
-                Directory.Move(dir, Path.Combine(PathManager.instance.launcherPath, dirName));
+                Directory.Move(dir, Path.Combine(PathManager.Instance.launcherPath, dirName));
             }
 
             Directory.Delete(oldVersionLauncherPath, true);
@@ -318,7 +318,7 @@ public class UpdateStartPage : MonoBehaviour
             foreach (string file in Directory.GetFiles(zipFolder))
             {
                 string fileName = Path.GetFileName(file);
-                string destFile = Path.Combine(PathManager.instance.launcherPath, fileName);
+                string destFile = Path.Combine(PathManager.Instance.launcherPath, fileName);
 
                 if (File.Exists(destFile))
                 {
@@ -331,7 +331,7 @@ public class UpdateStartPage : MonoBehaviour
             foreach (string dir in Directory.GetDirectories(zipFolder))
             {
                 string dirName = Path.GetFileName(dir);
-                string destDir = Path.Combine(PathManager.instance.launcherPath, dirName);
+                string destDir = Path.Combine(PathManager.Instance.launcherPath, dirName);
 
                 if (Directory.Exists(destDir))
                 {

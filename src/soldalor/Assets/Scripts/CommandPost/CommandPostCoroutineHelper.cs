@@ -168,7 +168,7 @@ public class CommandPostCoroutineHelper : MonoBehaviour
                 "https://api.example/callemex/device/3.0_Test/CALLEMEX.GetItem.php",
                 formData,
                 onSuccess: (response) => { itemJson = response; },
-                onFail: (error) => Debug.LogError($"[GetItem] {error}")
+                onError: (error) => Debug.LogError($"[GetItem] {error}")
             ));
 
             if (string.IsNullOrEmpty(itemJson))

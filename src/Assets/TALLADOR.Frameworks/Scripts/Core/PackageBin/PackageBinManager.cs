@@ -676,7 +676,7 @@ public class PackageBinManager
 
             ContentsManager.Instance.StartCoroutine(
                 UnityWebRequestManager.Instance.PostRequest(INSTALL_REPORT_URL, sections,
-                    onComplete: _ =>
+                    onSuccess: _ =>
                     {
                     },
                     onError: err =>

@@ -95,7 +95,7 @@ public class Serial
 
                         if (rData.Contains("DEV"))
                         {
-                            SerialManager.Instance.isSensorConnet = true;
+                            SerialManager.Instance.isSensorConnect = true;
                         }
                         else if (rData.Contains("ARCADE"))
                         {
