@@ -122,20 +122,33 @@ public static class Player
         return go;
     }
 
-    // Named buttons the page's click handler switches on by name.
-    private static GameObject Canvas(params string[] buttons)
+    // The page's canvas with named buttons (the page's click handler switches on their names); `wire` sets
+    // the serialized fields that the scene file would set, before Awake runs.
+    private static void Page(Type page, string[] buttons, Action<Component, Func<string, GameObject>> wire = null)
     {
-        var canvas = new GameObject("Canvas", typeof(Canvas), typeof(GraphicRaycaster));
-        foreach (var b in buttons) new GameObject(b, typeof(Image), typeof(Button)).transform.SetParent(canvas.transform, false);
-        return canvas;
+        var canvas = new GameObject("Canvas", typeof(Canvas));
+        canvas.SetActive(false);
+        foreach (var b in buttons) new GameObject(b, typeof(Image), typeof(Button), typeof(ButtonEvent)).transform.SetParent(canvas.transform, false);
+        var c = canvas.AddComponent(page);
+        wire?.Invoke(c, name => canvas.transform.Find(name).gameObject);
+        canvas.SetActive(true);
     }
 
-    private static void Page(Type page, params string[] buttons)
+    private static void Page(Type page, params string[] buttons) => Page(page, buttons, null);
+
+    // Sets a serialized field as the scene file does.
+    public static void Set(Component c, string field, object value)
     {
-        var canvas = Canvas(buttons);
-        canvas.SetActive(false);
-        canvas.AddComponent(page);
-        canvas.SetActive(true);
+        for (var t = c.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f != null)
+            {
+                f.SetValue(c, value);
+                return;
+            }
+        }
+        throw new MissingFieldException(c.GetType().Name, field);
     }
 
     public static void RegisterScenes()
@@ -146,7 +159,7 @@ public static class Player
             managers.SetActive(false);
             managers.AddComponent<Singleton>();
             Hidden(managers, typeof(Loading));
-            Hidden(managers, typeof(ErrorPanel));
+            Hidden(managers, typeof(ErrorPanel)).SetActive(true);
             Hidden(managers, typeof(NoticePanel)).SetActive(true);
             foreach (var t in new[]
             {
@@ -165,7 +178,12 @@ public static class Player
         SceneManager.RegisterScene("Boot", () => Page(typeof(BootPage)));
         SceneManager.RegisterScene("Booting", () => Page(typeof(BootPage)));
         SceneManager.RegisterScene("LanguageSelect", () => Page(typeof(LanguagePage), "EngText", "KorText", "ChineseText", "Next"));
-        SceneManager.RegisterScene("Warning", () => Page(typeof(WarningPage), "Left", "Right", "Agree"));
+        SceneManager.RegisterScene("Warning", () => Page(typeof(WarningPage), new[] { "Left", "Agree", "Right" },
+            (page, find) =>
+            {
+                Set(page, "warningBtns", new[] { find("Left"), find("Agree"), find("Right") });
+                Set(page, "warningImage", Enumerable.Range(1, 3).Select(i => Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero)).ToArray());
+            }));
         SceneManager.RegisterScene("CommandPost", () => Page(typeof(CommandPostPage)));
         SceneManager.RegisterScene("Updater", () => Root("Updater", typeof(GameManager), typeof(PathManager), typeof(UpdateStartPage)));
     }

@@ -60,6 +60,10 @@ namespace UnityEngine
         // Makes the calling thread the player's thread: awaits continue on it, as in Unity.
         public static void Init()
         {
+            foreach (var go in Roots().ToArray()) DestroyNow(go);
+            lock (invocations) invocations.Clear();
+            lock (pendingDestroy) pendingDestroy.Clear();
+            QuitRequested = false;
             MainThread = Thread.CurrentThread;
             SynchronizationContext.SetSynchronizationContext(context);
             Time.Reset();

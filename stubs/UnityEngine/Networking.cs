@@ -43,9 +43,8 @@ namespace UnityEngine.Networking
         public MultipartFormDataSection(string name, string data)
         {
             if (name != null && name.Length < 1) throw new ArgumentException("Cannot create a multipart form data section with an empty name");
-            if (string.IsNullOrEmpty(data)) throw new ArgumentException("Cannot create a multipart form data section without body data");
             sectionName = name;
-            sectionData = Encoding.UTF8.GetBytes(data);
+            sectionData = Encoding.UTF8.GetBytes(data ?? "");
         }
 
         public string sectionName { get; }

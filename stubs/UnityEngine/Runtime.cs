@@ -680,6 +680,10 @@ namespace UnityEngine
         private Color32[] pixels;
         private byte[] encoded;
 
+        private Texture2D() : this(2, 2)
+        {
+        }
+
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
         {
         }
@@ -853,6 +857,10 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
+        private RenderTexture() : this(256, 256, 0)
+        {
+        }
+
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
