@@ -69,6 +69,10 @@ namespace UnityEngine
             Time.Reset();
         }
 
+        // Stand-in only: a prefab asset (not in the scene, never awake) that Instantiate copies; fields its
+        // components leave null are filled in each copy, as the scene-data stand-in does.
+        public static GameObject NewPrefab(string name) => new GameObject(name, true);
+
         // Queues an action to run on the player's thread in the next frame.
         public static void Post(Action action) => posted.Enqueue(action);
 
@@ -458,6 +462,10 @@ namespace UnityEngine
             foreach (var pair in map.ToArray())
             {
                 if (pair.Key is Component src && !(src is Transform)) CopyFields(src, (Component)pair.Value, map);
+            }
+            foreach (var pair in map.ToArray())
+            {
+                if (pair.Value is Component dst && !(dst is Transform)) FillSerializedFields(dst);
             }
             copy.SetActive(sourceGo.activeSelfField);
             if (!copy.activeSelfField) copy.activeSelfField = false;
