@@ -1,7 +1,7 @@
 // Stand-in for the cabinet's serial board (not available here): the gun-sensor board with its arcade buttons,
 // on a pseudo-terminal (Linux). It prints the pty's path and answers what Serial_PC and SerialManager send:
 //   Q -> {"DEV":<version>}   {Q} -> {ARCADE}   S -> {"KEY":"<key>"} (none from an old board, version < 424)
-//   X -> {"X":"OK"}          HC -> {"HC":<detection count>}          anything else is only printed
+//   ({"ERR":"KEY"} with --key "")   X -> {"X":"OK"}   HC -> {"HC":<detection count>}   anything else is only printed
 // Standard input, one command a line, lets a person use the cabinet:
 //   key U|D|L|R|S|M|SM       an arcade key                         -> {U}
 //   shot X Y [MASK]          a shot at screen pixel X,Y (from the top-left); MASK: the sensors that hear it
@@ -13,10 +13,12 @@
 //   send TEXT                sends a line as it is
 //   quit
 // Usage: Board [--version 425] [--key SGA0032N00001] [--warning src/Assets/Config/warning_32.json] [--link /dev/ttyUSB0]
+//   --link makes a symbolic link to the pty (removed when the board stops); README shows how the player sees it.
 // A shot's sensor values come from the same geometry the sensor-math stand-in (stubs/NewMath) inverts:
 // sensors at the corners of the sensor frame (1 top-left, 2 top-right, 3 bottom-left, 4 bottom-right),
 // the screen in its middle, sound at soundSpeed.atZeroC + perDegreeC * temperature.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -40,6 +42,7 @@ public static class Board
     [DllImport("libc", SetLastError = true)] static extern IntPtr write(int fd, byte[] buf, UIntPtr count);
 
     static int master;
+    static readonly List<PosixSignalRegistration> signals = new List<PosixSignalRegistration>();
     static readonly object writeLock = new object();
 
     static int version = 425;
@@ -71,10 +74,18 @@ public static class Board
         Console.WriteLine($"[board] sensor board version {version}" + (version < 424 ? " (old board: no serial key)" : $", serial key {key}"));
         if (link != null)
         {
-            if (File.Exists(link) || Directory.Exists(link)) File.Delete(link);
+            if (new FileInfo(link).LinkTarget != null) File.Delete(link);
+            else if (File.Exists(link) || Directory.Exists(link))
+            {
+                Console.Error.WriteLine($"[board] {link} exists and is not a link: not replaced");
+                return 2;
+            }
             File.CreateSymbolicLink(link, slavePath);
             AppDomain.CurrentDomain.ProcessExit += (s, e) => File.Delete(link);
-            Console.CancelKeyPress += (s, e) => File.Delete(link);
+            foreach (var signal in new[] { PosixSignal.SIGINT, PosixSignal.SIGTERM, PosixSignal.SIGHUP })
+            {
+                signals.Add(PosixSignalRegistration.Create(signal, c => File.Delete(link)));
+            }
             Console.WriteLine($"[board] {link} -> {slavePath}");
         }
 

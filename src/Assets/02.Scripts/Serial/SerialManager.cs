@@ -17,6 +17,7 @@ using UnityEngine;
 ///                        {"E1":[a,b,c,d,t],"EC":m}  a shot: the four sensors' values and the temperature,
 ///                                               and the mask of the sensors that heard it (15 = all four)
 ///                        {"HC":n}               detection count (reply to HC)
+///                        {"X":"OK"}             reply to X (end of the handshake)
 ///   arcade panel, braces: {ARCADE}              reply to {Q}
 ///                        {U} {D} {L} {R} {S} {M} {SM}   keys
 /// </summary>
@@ -64,6 +65,7 @@ public class SerialManager : MonoBehaviour
     private Serial_PC serial;
     private UnityMainThreadDispatcher dispatcher;
     private Coroutine handshakeRoutine;
+    private volatile bool closed;
 
     private void Awake()
     {
@@ -90,7 +92,7 @@ public class SerialManager : MonoBehaviour
 
     private void Start()
     {
-        if (serial != null)
+        if (serial != null && handshakeRoutine == null)
         {
             handshakeRoutine = StartCoroutine(StartCheckSerial());
         }
@@ -103,6 +105,7 @@ public class SerialManager : MonoBehaviour
             return;
         }
 
+        closed = true;
         if (serial != null)
         {
             serial.onCallbackTest -= OnSerialLine;
@@ -114,7 +117,7 @@ public class SerialManager : MonoBehaviour
     // Reader thread of Serial_PC: hand the line to the main thread.
     private void OnSerialLine(string line)
     {
-        if (string.IsNullOrEmpty(line))
+        if (closed || string.IsNullOrEmpty(line))
         {
             return;
         }
@@ -316,6 +319,7 @@ public class SerialManager : MonoBehaviour
             Debug.LogWarning("[SerialManager] Shot ignored: sensor math not loaded");
             return;
         }
+        Debug.Log($"[SerialManager] Shot at ({position[0]:0}, {position[1]:0})");
         callbackTouchEnded?.Invoke((float)position[0], (float)position[1], false);
     }
 
@@ -332,6 +336,7 @@ public class SerialManager : MonoBehaviour
             Debug.Log($"[SerialManager] Unknown board line: {keys}");
             return;
         }
+        Debug.Log($"[SerialManager] Key {keys}");
         callbackKeypadBegan?.Invoke(keys);
     }
 
