@@ -125,11 +125,20 @@ namespace CallemexServer
             Files[$"/callemex/download/util/FactoryReset_{Service.FactoryReset}.zip"] = Zip(("FactoryReset.exe", $"Stand-in for FactoryReset.exe {Service.FactoryReset}\n"), ("version.txt", Service.FactoryReset + "\n"));
             Files[$"/callemex/download/util/launcher_{Service.Launcher}.zip"] = Zip(("launcher.exe", $"Stand-in for launcher.exe {Service.Launcher}\n"), ("version.txt", Service.Launcher + "\n"));
 
-            // NewMath: the real stand-in DLL when seed/ holds one, else a placeholder.
+            // NewMath: seed/NewMath.dll (+ DllVer.txt) if dropped there, else the zip the program ships
+            // (src/Assets/Resources/NewMath/NewMath_<ver>.bytes, made by stubs/NewMath/make-zip.sh), else a placeholder.
             string dll = Path.Combine(seedDir, "NewMath.dll"), ver = Path.Combine(seedDir, "DllVer.txt");
-            NewMathVersion = File.Exists(ver) ? File.ReadAllText(ver).Trim() : Service.NewMath;
-            byte[] dllBytes = File.Exists(dll) ? File.ReadAllBytes(dll) : Encoding.UTF8.GetBytes("placeholder: the NewMath stand-in DLL goes into stubs/Server/seed/NewMath.dll\n");
-            Files[$"/callemex/core/NewMath/NewMath_{NewMathVersion}.zip"] = Zip(("NewMath.dll", dllBytes), ("DllVer.txt", Encoding.UTF8.GetBytes(NewMathVersion)));
+            string shipped = null;
+            for (var d = new DirectoryInfo(seedDir); d != null && shipped == null && !File.Exists(dll); d = d.Parent)
+            {
+                string res = Path.Combine(d.FullName, "src", "Assets", "Resources", "NewMath");
+                shipped = Directory.Exists(res) ? Directory.GetFiles(res, "NewMath_*.bytes").OrderBy(f => f).LastOrDefault() : null;
+            }
+            NewMathVersion = File.Exists(dll) ? (File.Exists(ver) ? File.ReadAllText(ver).Trim() : Service.NewMath)
+                : shipped != null ? Path.GetFileNameWithoutExtension(shipped).Substring("NewMath_".Length) : Service.NewMath;
+            Files[$"/callemex/core/NewMath/NewMath_{NewMathVersion}.zip"] = shipped != null ? File.ReadAllBytes(shipped) : Zip(
+                ("NewMath.dll", File.Exists(dll) ? File.ReadAllBytes(dll) : Encoding.UTF8.GetBytes("placeholder: put the NewMath stand-in DLL into stubs/Server/seed/\n")),
+                ("DllVer.txt", Encoding.UTF8.GetBytes(NewMathVersion)));
 
             foreach (var brand in Devices.Select(d => d.Brand).Append("callemex").Distinct())
             {
