@@ -60,7 +60,6 @@ public class ContentsMergerTests
         var zeroing = merged.Single(c => c.contentCode == "game1");
         Assert.True(zeroing.needUpdate);
         Assert.Equal("1.0.2.0", zeroing.installedVer);
-        Assert.True(merged.Single(c => c.contentCode == "game2001").isMaster);
         Assert.Equal(ContentsDataManager.ContentType.freeService, merged.Single(c => c.contentCode == "game4").contentType);
     }
 

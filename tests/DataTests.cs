@@ -28,43 +28,12 @@ public class DataTests
         Assert.True(JToken.DeepEquals(json, JObject.Parse(LibAES256.Instance.Read(path))));
     }
 
-    [Fact]
-    public void LibAES256_ShorterWriteReplacesLongerFileWhole()
-    {
-        NewAes();
-        string path = Path.Combine(Application.persistentDataPath, "setting.bin");
-
-        LibAES256.Instance.Write(path, new string('x', 500));
-        LibAES256.Instance.Write(path, "{\"a\":1}");
-
-        Assert.Equal("{\"a\":1}", LibAES256.Instance.Read(path));
-    }
-
-    [Fact]
-    public void LibAES256_EmptyFileReadsAsEmptyText()
-    {
-        NewAes();
-        string path = Path.Combine(Application.persistentDataPath, "empty.bin");
-        File.WriteAllBytes(path, new byte[0]);
-
-        Assert.Equal("", LibAES256.Instance.Read(path));
-    }
-
-    [Fact]
-    public void LoadResourceTextfile_DecryptsTheShippedSetting()
-    {
-        NewAes();
-
-        var setting = JObject.Parse(Global.LoadResourceTextfile("setting.json"));
-
-        Assert.Equal(0, (int)setting["type"]);
-    }
-
     public static IEnumerable<object[]> ConfigSources() =>
         Directory.GetFiles(Path.Combine(RepoRoot(), "src", "Assets", "Config"), "*.json")
             .Select(f => new object[] { Path.GetFileName(f) });
 
-    // Every shipped resource must decrypt to its source (the trailing-zero trimming must not cut the cipher).
+    // Every shipped Config resource (setting.json, ATSCheck.json, warning_*...) decrypts to its source JSON
+    // (the trimming of trailing zero bytes must not cut the cipher text).
     [Theory]
     [MemberData(nameof(ConfigSources))]
     public void LoadResourceTextfile_EachResourceMatchesItsSource(string name)

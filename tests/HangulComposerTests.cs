@@ -28,7 +28,7 @@ public class HangulComposerTests
     [Fact]
     public void Input_FinishedSyllableGoesOnComposing()
     {
-        Assert.Equal("달기", Typed("닭ㅣ").Text);
+        Assert.Equal("가달기", Typed("ㄱㅏ닭ㅣ").Text);
     }
 
     [Theory]

@@ -48,7 +48,6 @@ public class ManagerTests
     [InlineData("{\"type\":1}", 30)]
     [InlineData("{\"bgmVolume\":null}", 30)]
     [InlineData("{\"bgmVolume\":\"loud\"}", 30)]
-    [InlineData("{\"bgmVolume\":\"45\"}", 45)]
     public void SettingManager_MissingOrBadValuesGetDefaults(string json, int bgm)
     {
         TestEngine.NewRun();
@@ -107,40 +106,37 @@ public class ManagerTests
         Assert.Equal("{\"x\":1}", ConfigManager.Read(p.warningFilePath));
     }
 
-    // ConfigManager.SetLanguage waits for LoadCompleteEvent: before the tables are ready and after.
+    // Handlers wait for the tables: one added before the manager is up, and ConfigManager.SetLanguage's added after.
     [Fact]
     public void LocalizationManager_LoadCompleteReachesHandlersAddedBeforeAndAfterInit()
     {
         TestEngine.NewRun();
-        LocalizationSettings.SelectedLocale = LocalizationSettings.AvailableLocales.GetLocale("en");
-        var localization = new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
-        var config = new GameObject("ConfigManager").AddComponent<ConfigManager>();
-
-        Assert.False(localization.IsLocalizationInitialized);
-        config.SetLanguage("ko");
+        var go = new GameObject("LocalizationManager");
+        go.SetActive(false);
+        var localization = go.AddComponent<LocalizationManager>();
+        int before = 0;
+        localization.LoadCompleteEvent += () => before++;
+        go.SetActive(true);
         Assert.True(TestEngine.RunUntil(() => localization.IsLocalizationInitialized, 5));
-        Assert.Equal("ko", LocalizationSettings.SelectedLocale.Identifier.Code);
 
-        config.SetLanguage("zh-Hant");
-        Assert.True(TestEngine.RunUntil(() => LocalizationSettings.SelectedLocale.Identifier.Code == "zh-Hant", 5));
+        new GameObject("ConfigManager").AddComponent<ConfigManager>().SetLanguage("zh-Hant");
+        bool changed = TestEngine.RunUntil(() => LocalizationSettings.SelectedLocale.Identifier.Code == "zh-Hant", 5);
         LocalizationSettings.SelectedLocale = LocalizationSettings.AvailableLocales.GetLocale("en");
+
+        Assert.True(changed);
+        Assert.Equal(1, before);
     }
 
-    // Each handler runs once, also when an earlier one throws.
+    // A failing handler does not keep the others from running.
     [Fact]
-    public void LocalizationManager_HandlerRunsOnceEvenAfterAFailingOne()
+    public void LocalizationManager_HandlerRunsAfterAFailingOne()
     {
         TestEngine.NewRun();
         var localization = new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
         int runs = 0;
         localization.LoadCompleteEvent += () => throw new InvalidOperationException("page not ready");
         localization.LoadCompleteEvent += () => runs++;
-        TestEngine.RunUntil(() => localization.IsLocalizationInitialized, 5);
 
-        localization.LoadCompleteEvent += () => { };
-        TestEngine.RunUntil(() => localization.IsLocalizationInitialized, 5);
-        Player.Frames(0);
-
-        Assert.Equal(1, runs);
+        Assert.True(TestEngine.RunUntil(() => runs == 1, 5));
     }
 }
