@@ -10,7 +10,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-public static class Player
+public static partial class Player
 {
     private const double FrameSeconds = 1.0 / 60;
 
@@ -41,7 +41,8 @@ public static class Player
         switch (parts[0])
         {
             case "click":
-                var target = Engine.Find<GameObject>(false).Where(g => g.name == arg).LastOrDefault();
+                // NAME, or a path's end such as "Content 003/Content Area" to pick one of several of that name.
+                var target = Engine.Find<GameObject>(false).Where(g => PathEndsWith(g.transform, arg.Split('/'))).LastOrDefault();
                 if (target == null)
                 {
                     Console.WriteLine($"[player] no active object named {arg}");
@@ -73,6 +74,15 @@ public static class Player
         while (Input.Pending) Frames(0);
         Frames(0.1);
         return !Engine.QuitRequested;
+    }
+
+    private static bool PathEndsWith(Transform t, string[] names)
+    {
+        for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
+        {
+            if (t == null || t.name != names[i]) return false;
+        }
+        return true;
     }
 
     // Runs frames in real time for the given number of seconds (at least one frame).
@@ -151,6 +161,130 @@ public static class Player
         throw new MissingFieldException(c.GetType().Name, field);
     }
 
+    // The home screen ("CommandPost"): a canvas with the panels the tab controller switches (0 home, 1 content
+    // detail, 2 settings) and the server notice panels (they hide themselves in Awake; the detail is a sibling of
+    // the list, as a child would never wake). CommandPostPage sits on a child of the home panel, whose activeSelf
+    // its click handler checks. The panels it holds are the scene-data stand-in's (the settings page is the one its
+    // update display holds); set here is only what its code needs in a given shape: the names its click and focus
+    // handlers switch on, arrays of three (tabs, top buttons, spawn points), a component on the scroll view's own
+    // object, the card prefab, its own spinner, and the panels that start switched off.
+    private static void CommandPostScene()
+    {
+        Root("CommandPostManagers", typeof(WifiManager_PC), typeof(StorageManager));
+        var canvas = new GameObject("Canvas", typeof(Canvas));
+        canvas.SetActive(false);
+        var home = Child(canvas, "CommandPost");
+        var page = Child(home, "CommandPostPage").AddComponent<CommandPostPage>();
+        var ui = page.gameObject;
+        Wire(page, "contentsPrefabs", CardPrefab());
+        var scroll = Get<ScrollRect>(page, "contentsScrollRect");
+        Wire(scroll.gameObject.AddComponent<ScrollRectOutsideScroll>(), "scrollRect", scroll);
+        Wire(page, "spawnPoints", new[] { "All", "Install", "NotInstall" }.Select(n => Child(scroll.viewport.gameObject, "Spawn " + n)).ToArray());
+        var tabs = new[] { "AllContents", "Install", "NotInstall" }.Select(n => Btn(ui, n)).ToArray();
+        Wire(page, "tabImages", tabs.Select(t => t.GetComponent<Image>()).ToArray());
+        Wire(page, "tabTexts", tabs.Select(t => Child(t, "Text", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>()).ToArray());
+        Wire(page, "tabFocus", tabs.Select(t => Child(t, "Focus")).ToArray());
+        var top = new[] { "Setup Button", "Alarm Button", "NotRegi Button" }.Select(n => Btn(ui, n)).ToArray();
+        Wire(page, "topFrame", top.Select(t => t.GetComponent<Image>()).ToArray());
+        Wire(page, "topIcon", top.Select(t => Child(t, "Icon", typeof(Image)).GetComponent<Image>()).ToArray());
+        Wire(page, "topIconFocus", top.Select(t => Child(t, "Focus")).ToArray());
+        var pagination = Get<GameObject>(page, "paginationPanel");
+        Wire(page, "leftArrowBtn", Btn(pagination, "Page Left").GetComponent<Button>());
+        Wire(page, "rightArrowBtn", Btn(pagination, "Page Right").GetComponent<Button>());
+        foreach (var f in new[] { "currentPageText", "totalPageText" }) Get<Component>(page, f).transform.SetParent(pagination.transform, false);
+        Wire(page, "loadingSpinner", Child(ui, "Loading", typeof(Loading)).GetComponent<Loading>());
+
+        var masterSlave = Get<MasterSlave>(page, "masterslave");
+        Wire(masterSlave, "masterImg", Btn(masterSlave.gameObject, "Master").GetComponent<Image>());
+        Wire(masterSlave, "slaveImg", Btn(masterSlave.gameObject, "Slave").GetComponent<Image>());
+        Wire(masterSlave, "back", Btn(masterSlave.gameObject, "Back"));
+        Wire(page, "masterslaveView", masterSlave.gameObject);
+        var data = Get<DataDisplay>(page, "dataDisplay");
+        var dataRect = data.gameObject.AddComponent<ScrollRect>();
+        var entry = Engine.NewPrefab("Entry");
+        entry.AddComponent<TMPro.TextMeshProUGUI>();
+        Wire(data, "entryPrefab", entry);
+        Wire(data, "contentRoot", dataRect.content);
+        Wire(page, "dataDisplayRect", dataRect);
+        var daily = Get<DailyCheckManager>(page, "dailyCheckManager");
+        Btn(daily.gameObject, "Attend");
+        Btn(daily.gameObject, "Do not view again");
+
+        var updateDisplay = Get<ContentsUpdateDisplay>(page, "contentsUpdateDisplay");
+        var setting = Get<SettingPage>(updateDisplay, "settingPage");
+        setting.transform.SetParent(canvas.transform, false);
+        Wire(setting, "commandpostCollection", home);
+        Wire(setting, "settingCollection", setting.gameObject);
+        var detail = Child(canvas, "ContentsDetails", typeof(ContentsDetails)).GetComponent<ContentsDetails>();
+        Wire(detail, "commandPostCollection", home);
+        Wire(detail, "contentDeatilCollection", detail.gameObject);
+        Wire(Get<TabController>(page, "tabController"), "panels", new[] { home, detail.gameObject, setting.gameObject });
+        foreach (var t in new[] { typeof(ServerNoticePanel), typeof(ServerNoticeDetail), typeof(ServerNoticeCollection) }) Child(canvas, t.Name, t);
+        foreach (var off in new Component[] { masterSlave, data, daily, updateDisplay, Get<Loading>(page, "loadingSpinner"), detail, setting }) off.gameObject.SetActive(false);
+        WireSettings(canvas, page);
+        WireContents(canvas, page);
+        WireOnlinePanels(canvas, page);
+        canvas.SetActive(true);
+        Root("CommandPostCoroutineHelper", typeof(CommandPostCoroutineHelper));
+    }
+
+    // The insides of the settings, contents and online panels, each in its own file beside this one.
+    static partial void WireSettings(GameObject canvas, CommandPostPage page);
+    static partial void WireContents(GameObject canvas, CommandPostPage page);
+    static partial void WireOnlinePanels(GameObject canvas, CommandPostPage page);
+
+    // The content card prefab that CommandPostPage copies for each content: the card (focus and scroll events) and
+    // the click areas its click handler switches on ("Content Area" runs the content, "Info" opens its detail).
+    private static GameObject CardPrefab()
+    {
+        var card = Engine.NewPrefab("Content");
+        foreach (var t in new[] { typeof(Image), typeof(ButtonEvent), typeof(PrefabsContent), typeof(ScrollRectHandler) }) card.AddComponent(t);
+        foreach (var name in new[] { "Content Area", "Info" })
+        {
+            var area = Engine.NewPrefab(name);
+            area.transform.SetParent(card.transform, false);
+            area.AddComponent<Image>();
+            area.AddComponent<Button>();
+        }
+        Set(card.GetComponent<PrefabsContent>(), "infoIcon", card.transform.Find("Info").GetComponent<Image>());
+        return card;
+    }
+
+    // A child object carrying the given components (added while the scene's canvas is still off).
+    private static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        foreach (var t in components) go.AddComponent(t);
+        return go;
+    }
+
+    // A named button as the page's click and focus handlers expect it.
+    private static GameObject Btn(GameObject parent, string name) => Child(parent, name, typeof(Image), typeof(Button), typeof(ButtonEvent));
+
+    // A serialized field's value (as the scene-data stand-in filled it).
+    private static T Get<T>(Component c, string field)
+    {
+        for (var t = c.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(c);
+        }
+        throw new MissingFieldException(c.GetType().Name, field);
+    }
+
+    // Sets a serialized field as the scene file does and drops the blank children the stand-in made for it.
+    private static void Wire(Component c, string field, object value)
+    {
+        var old = Get<object>(c, field);
+        Set(c, field, value);
+        foreach (var o in old is Array a ? a.Cast<object>() : new[] { old })
+        {
+            var go = o as GameObject ?? (o as Component)?.gameObject;
+            if (go != null && go.transform.parent == c.transform && go.name.StartsWith(field)) UnityEngine.Object.DestroyImmediate(go);
+        }
+    }
+
     public static void RegisterScenes()
     {
         SceneManager.RegisterScene("Title", () =>
@@ -172,6 +306,13 @@ public static class Player
             {
                 managers.AddComponent(t);
             }
+            // Empty in the Title scene file: a scene cannot reference another scene's panels (the code finds them itself).
+            foreach (var (type, fields) in new[] { (typeof(Alarm_Notice), new[] { "settingPage", "contentsDetails" }), (typeof(BuyContents_Notice), new[] { "contentsDetails", "dataDisplay" }),
+                (typeof(UnRegistration_Notice), new[] { "dataDisplay" }), (typeof(UpdateNotice), new[] { "settingPage" }), (typeof(UtilManager), new[] { "updatePage" }) })
+            {
+                var c = managers.GetComponentsInChildren<Component>(true).First(type.IsInstanceOfType);
+                foreach (var f in fields) Wire(c, f, null);
+            }
             managers.SetActive(true);
             Page(typeof(TitlePage), "Close", "Ok");
         });
@@ -184,7 +325,7 @@ public static class Player
                 Set(page, "warningBtns", new[] { find("Left"), find("Agree"), find("Right") });
                 Set(page, "warningImage", Enumerable.Range(1, 3).Select(i => Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero)).ToArray());
             }));
-        SceneManager.RegisterScene("CommandPost", () => Page(typeof(CommandPostPage)));
+        SceneManager.RegisterScene("CommandPost", CommandPostScene);
         SceneManager.RegisterScene("Updater", () => Root("Updater", typeof(GameManager), typeof(PathManager), typeof(UpdateStartPage)));
     }
 }

@@ -423,7 +423,9 @@ namespace UnityEngine
                 bool engineType = ft.Assembly == engineAssembly;
                 if (!engineType && reuse)
                 {
-                    var existing = Find<Component>(true).FirstOrDefault(ft.IsInstanceOfType);
+                    // Only the same scene's instance: a scene cannot reference the objects kept with DontDestroyOnLoad.
+                    bool kept = c.transform.root.gameObject.dontDestroy;
+                    var existing = Find<Component>(true).FirstOrDefault(x => ft.IsInstanceOfType(x) && x.transform.root.gameObject.dontDestroy == kept);
                     if (existing != null) return existing;
                 }
                 if (ft.IsAbstract)
