@@ -224,6 +224,7 @@ public static partial class Player
         WireSettings(canvas, page);
         WireContents(canvas, page);
         WireOnlinePanels(canvas, page);
+        WireAccount(canvas, page);
         canvas.SetActive(true);
         Root("CommandPostCoroutineHelper", typeof(CommandPostCoroutineHelper));
     }
@@ -232,6 +233,7 @@ public static partial class Player
     static partial void WireSettings(GameObject canvas, CommandPostPage page);
     static partial void WireContents(GameObject canvas, CommandPostPage page);
     static partial void WireOnlinePanels(GameObject canvas, CommandPostPage page);
+    static partial void WireAccount(GameObject canvas, CommandPostPage page);
 
     // The content card prefab that CommandPostPage copies for each content: the card (focus and scroll events) and
     // the click areas its click handler switches on ("Content Area" runs the content, "Info" opens its detail).
@@ -251,7 +253,7 @@ public static partial class Player
     }
 
     // A child object carrying the given components (added while the scene's canvas is still off).
-    private static GameObject Child(GameObject parent, string name, params Type[] components)
+    internal static GameObject Child(GameObject parent, string name, params Type[] components)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);
@@ -260,10 +262,10 @@ public static partial class Player
     }
 
     // A named button as the page's click and focus handlers expect it.
-    private static GameObject Btn(GameObject parent, string name) => Child(parent, name, typeof(Image), typeof(Button), typeof(ButtonEvent));
+    internal static GameObject Btn(GameObject parent, string name) => Child(parent, name, typeof(Image), typeof(Button), typeof(ButtonEvent));
 
     // A serialized field's value (as the scene-data stand-in filled it).
-    private static T Get<T>(Component c, string field)
+    internal static T Get<T>(Component c, string field)
     {
         for (var t = c.GetType(); t != null; t = t.BaseType)
         {
@@ -274,7 +276,7 @@ public static partial class Player
     }
 
     // Sets a serialized field as the scene file does and drops the blank children the stand-in made for it.
-    private static void Wire(Component c, string field, object value)
+    internal static void Wire(Component c, string field, object value)
     {
         var old = Get<object>(c, field);
         Set(c, field, value);
