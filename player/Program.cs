@@ -328,6 +328,6 @@ public static partial class Player
                 Set(page, "warningImage", Enumerable.Range(1, 3).Select(i => Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero)).ToArray());
             }));
         SceneManager.RegisterScene("CommandPost", CommandPostScene);
-        SceneManager.RegisterScene("Updater", () => Root("Updater", typeof(GameManager), typeof(PathManager), typeof(UpdateStartPage)));
+        SceneManager.RegisterScene("Updater", () => { Root("Updater", typeof(GameManager), typeof(PathManager)); Root("UpdateStartPage", typeof(UpdateStartPage)); });
     }
 }

@@ -88,14 +88,24 @@ namespace ManagedNativeWifi
 
         private static readonly object Gate = new object();
         private static readonly Guid InterfaceId = new Guid("3f1e2d4c-5b6a-4978-8a9b-0c1d2e3f4a5b");
-        private static readonly List<Network> Networks = LoadNetworks();
+        private static string _networksSpec;
+        private static List<Network> _networks;
+        // The networks in range follow CALLEMEX_WIFI_NETWORKS as it is now (a network may come into or leave range).
+        private static List<Network> Networks
+        {
+            get
+            {
+                string spec = Environment.GetEnvironmentVariable("CALLEMEX_WIFI_NETWORKS") ?? DefaultNetworks;
+                if (spec != _networksSpec) { _networksSpec = spec; _networks = LoadNetworks(spec); }
+                return _networks;
+            }
+        }
         private static readonly List<Profile> Profiles = new List<Profile>();
         private static InterfaceState _state = InterfaceState.Disconnected;
         private static string _connectedSsid;
 
-        private static List<Network> LoadNetworks()
+        private static List<Network> LoadNetworks(string spec)
         {
-            string spec = Environment.GetEnvironmentVariable("CALLEMEX_WIFI_NETWORKS") ?? DefaultNetworks;
             var list = new List<Network>();
             foreach (string entry in spec.Split(';'))
             {

@@ -430,7 +430,7 @@ namespace CallemexServer
             if (c == null) return Resp.Json(new { it_id = "", Price = "0", WebView = "", YoutubeLink = "" });
             int price = c.Kind != "paid" ? 0 : lang == "kr" ? c.PriceKr : c.PriceEn;
             string html = $"<div class=\"item\"><p><img src=\"{ContentsServer}/data/item/{c.Item}_{lang}.png\" alt=\"{WebUtility.HtmlEncode(name)}\"></p><p>{WebUtility.HtmlEncode(name)}</p></div>";
-            return Resp.Json(new { it_id = c.Item, it_name = c.ItemName, Price = price.ToString(), WebView = html, YoutubeLink = "" });
+            return Resp.Json(new { it_id = c.Item, it_name = c.ItemName, Price = price.ToString(), WebView = html, YoutubeLink = c.Youtube ?? "" });
         }
 
         // type = dailyCount | dailyEvent | checkCoupon | useEventCoupon; serial = the short serial.

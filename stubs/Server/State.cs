@@ -19,6 +19,7 @@ namespace CallemexServer
         public string Item { get; set; }
         public int PriceKr { get; set; }
         public int PriceEn { get; set; }
+        public string Youtube { get; set; } // the shop page's YouTube link (GetItem's YoutubeLink), if any
 
         /// <summary>The shop item's name: the content name without (MASTER)/(SLAVE).</summary>
         public string ItemName => BaseName(Name);
@@ -119,11 +120,11 @@ namespace CallemexServer
 
             foreach (var c in Contents)
                 Files[$"/callemex/download/zip/{c.Code}/{c.Code}_{c.Ver}.zip"] = Zip(
-                    ($"{c.Code}/{c.Code}.exe", $"Stand-in for the content {c.Name} ({c.Code}) {c.Ver}: a Windows program on the real kiosk.\n"),
-                    ($"{c.Code}/version.txt", c.Ver + "\n"));
-            Files[$"/callemex/download/util/Updater_{Service.Updater}.zip"] = Zip(("Updater.exe", $"Stand-in for Updater.exe {Service.Updater}\n"), ("version.txt", Service.Updater + "\n"));
-            Files[$"/callemex/download/util/FactoryReset_{Service.FactoryReset}.zip"] = Zip(("FactoryReset.exe", $"Stand-in for FactoryReset.exe {Service.FactoryReset}\n"), ("version.txt", Service.FactoryReset + "\n"));
-            Files[$"/callemex/download/util/launcher_{Service.Launcher}.zip"] = Zip(("launcher.exe", $"Stand-in for launcher.exe {Service.Launcher}\n"), ("version.txt", Service.Launcher + "\n"));
+                    ($"{c.Code}/{c.Code}.exe", Exe(c.Code, c.Ver, $"Stand-in for the content {c.Name} ({c.Code}) {c.Ver}: a Windows program on the real kiosk.")),
+                    ($"{c.Code}/version.txt", Encoding.UTF8.GetBytes(c.Ver + "\n")));
+            Files[$"/callemex/download/util/Updater_{Service.Updater}.zip"] = Zip(("Updater.exe", Exe("Updater", Service.Updater, $"Stand-in for Updater.exe {Service.Updater}")), ("version.txt", Encoding.UTF8.GetBytes(Service.Updater + "\n")));
+            Files[$"/callemex/download/util/FactoryReset_{Service.FactoryReset}.zip"] = Zip(("FactoryReset.exe", Exe("FactoryReset", Service.FactoryReset, $"Stand-in for FactoryReset.exe {Service.FactoryReset}")), ("version.txt", Encoding.UTF8.GetBytes(Service.FactoryReset + "\n")));
+            Files[$"/callemex/download/util/launcher_{Service.Launcher}.zip"] = Zip(("launcher.exe", Exe("launcher", Service.Launcher, $"Stand-in for launcher.exe {Service.Launcher}")), ("version.txt", Encoding.UTF8.GetBytes(Service.Launcher + "\n")));
 
             // NewMath: seed/NewMath.dll (+ DllVer.txt) if dropped there, else the zip the program ships
             // (src/Assets/Resources/NewMath/NewMath_<ver>.bytes, made by stubs/NewMath/make-zip.sh), else a placeholder.
@@ -213,6 +214,19 @@ namespace CallemexServer
         }
 
         public string ItemName(string itemId) => Contents.FirstOrDefault(c => c.Item == itemId)?.ItemName;
+
+        /// <summary>A stand-in for a kiosk program (.exe): a small .NET assembly with this file version, since the launcher reads
+        /// installed versions from the .exe's file version (FileVersionInfo, which reads an assembly's on every OS).</summary>
+        public static byte[] Exe(string name, string ver, string description)
+        {
+            var ab = new System.Reflection.Emit.PersistedAssemblyBuilder(new System.Reflection.AssemblyName(name), typeof(object).Assembly);
+            foreach (var (attr, value) in new[] { (typeof(System.Reflection.AssemblyFileVersionAttribute), ver), (typeof(System.Reflection.AssemblyDescriptionAttribute), description) })
+                ab.SetCustomAttribute(new System.Reflection.Emit.CustomAttributeBuilder(attr.GetConstructor(new[] { typeof(string) }), new object[] { value }));
+            ab.DefineDynamicModule(name).DefineType("StandIn", System.Reflection.TypeAttributes.Public).CreateType();
+            var ms = new MemoryStream();
+            ab.Save(ms);
+            return ms.ToArray();
+        }
 
         public static byte[] Zip(params (string name, string text)[] entries) =>
             Zip(entries.Select(e => (e.name, Encoding.UTF8.GetBytes(e.text))).ToArray());
