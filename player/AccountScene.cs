@@ -38,7 +38,7 @@ public static partial class Player
         wiredNoticePanel = panel;
 
         var reg = Get<Registration_Notice>(panel, "registrationNotice");
-        foreach (var f in new[] { "titleTextEvent", "infoTextEvent", "qrRegiTextEvent", "serialTextEvent" }) LocalizedText(reg, f);
+        foreach (var f in new[] { "titleTextEvent", "infoTextEvent", "qrRegiTextEvent", "serialTextEvent" }) NoticeText(reg, f);
         Wire(reg, "infoText", Get<LocalizeStringEvent>(reg, "infoTextEvent").GetComponent<TextMeshProUGUI>());
         // "Device number" label (serialNumbertext) above the short serial; the QR and its caption in the QR frame.
         Wire(reg, "serialNumbertext", Get<LocalizeStringEvent>(reg, "serialTextEvent").GetComponent<TextMeshProUGUI>());
@@ -48,18 +48,10 @@ public static partial class Player
         Wire(reg, "closeObject", Btn(reg.gameObject, "Notice Close Button"));
 
         var unreg = Get<UnRegistration_Notice>(panel, "unRegistration_Notice");
-        foreach (var f in new[] { "titleTextEvent", "infoTextEvent" }) LocalizedText(unreg, f);
+        foreach (var f in new[] { "titleTextEvent", "infoTextEvent" }) NoticeText(unreg, f);
         Wire(unreg, "infoText", Get<LocalizeStringEvent>(unreg, "infoTextEvent").GetComponent<TextMeshProUGUI>());
         // Its focus handler compares these exact names.
         Wire(unreg, "unRegi", Btn(unreg.gameObject, "Unregister Button").GetComponent<ButtonEvent>());
         Wire(unreg, "unRegiClose", Btn(unreg.gameObject, "Notice Cancel Button").GetComponent<ButtonEvent>());
-    }
-
-    // A localized text of a notice: the "Notice" string table (the code sets only the entry) shown in a TMP text.
-    private static void LocalizedText(Component notice, string field)
-    {
-        var ev = Get<LocalizeStringEvent>(notice, field);
-        ev.StringReference.TableReference = "Notice";
-        if (ev.GetComponent<TextMeshProUGUI>() == null) ev.gameObject.AddComponent<TextMeshProUGUI>();
     }
 }

@@ -104,8 +104,8 @@ public static partial class Player
 
         // Alarm: one big close button, or Ok and a small close; its click handler matches "Notice Ok" / "Notice Close".
         var alarm = Get<Alarm_Notice>(panel, "alarm_Notice");
-        OnlineNoticeText(alarm, "titleTextEvent");
-        OnlineNoticeText(alarm, "infoTextEvent");
+        NoticeText(alarm, "titleTextEvent");
+        NoticeText(alarm, "infoTextEvent");
         Wire(alarm, "infoText", Get<LocalizeStringEvent>(alarm, "infoTextEvent").GetComponent<TextMeshProUGUI>());
         var big = Btn(alarm.gameObject, "Notice Close Big Button");
         Wire(alarm, "bigCloseObject", big);
@@ -121,7 +121,7 @@ public static partial class Player
 
         // Purchase: title, info, the QR with its caption in the QR frame, and the close button.
         var buy = Get<BuyContents_Notice>(panel, "buyContents_Notice");
-        foreach (var f in new[] { "titleTextEvent", "infoTextEvent", "qrRegiTextEvent" }) OnlineNoticeText(buy, f);
+        foreach (var f in new[] { "titleTextEvent", "infoTextEvent", "qrRegiTextEvent" }) NoticeText(buy, f);
         Wire(buy, "infoText", Get<LocalizeStringEvent>(buy, "infoTextEvent").GetComponent<TextMeshProUGUI>());
         var qrFrame = Get<GameObject>(buy, "qrFrameObject");
         Get<Image>(buy, "qrImage").transform.SetParent(qrFrame.transform, false);
@@ -129,14 +129,6 @@ public static partial class Player
         var close = Btn(buy.gameObject, "Notice Close Button");
         Wire(buy, "closeObject", close);
         OnlineNoticeCaption(close, "Close_key");
-    }
-
-    // A notice's localized text: the "Notice" string table (the code sets only the entry), shown in a TMP text.
-    private static void OnlineNoticeText(Component notice, string field)
-    {
-        var ev = Get<LocalizeStringEvent>(notice, field);
-        ev.StringReference.TableReference = "Notice";
-        if (ev.GetComponent<TextMeshProUGUI>() == null) ev.gameObject.AddComponent<TextMeshProUGUI>();
     }
 
     // A button's fixed caption from the "Notice" table.

@@ -275,6 +275,14 @@ public static partial class Player
         throw new MissingFieldException(c.GetType().Name, field);
     }
 
+    // A notice's localized text: the "Notice" string table (the code sets only the entry), shown in a TMP text.
+    internal static void NoticeText(Component notice, string field)
+    {
+        var ev = Get<UnityEngine.Localization.Components.LocalizeStringEvent>(notice, field);
+        ev.StringReference.TableReference = "Notice";
+        if (ev.GetComponent<TMPro.TextMeshProUGUI>() == null) ev.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+    }
+
     // Sets a serialized field as the scene file does and drops the blank children the stand-in made for it.
     internal static void Wire(Component c, string field, object value)
     {

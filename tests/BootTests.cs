@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -8,21 +7,12 @@ public class BootTests
 {
     private static string Scene => SceneManager.GetActiveScene().name;
 
-    // A kiosk whose board serial key is already kept in ats.bin: TitlePage goes on without the board.
-    private static void SeedSerialKey()
-    {
-        var aes = new GameObject("aes").AddComponent<LibAES256>();
-        string json = File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "..", "..", "..", "..", "src", "Assets", "Config", "ATSCheck.json"))
-            .Replace("\"SerialNumber\": \"\"", "\"SerialNumber\": \"SGA0032N2401150001\"");
-        aes.Write(Path.Combine(Application.persistentDataPath, "ATS", "ats.bin"), json);
-        Object.DestroyImmediate(aes.gameObject);
-    }
-
     [Fact]
     public void FirstRunGoesFromTitleThroughLanguageAndWarningToTheHomeScreen()
     {
         TestEngine.NewRun();
-        SeedSerialKey();
+        // A kiosk whose board serial key is already kept in ats.bin (language still to choose): TitlePage goes on without the board.
+        TestEngine.WriteAts("SGA0032N2401150001", null);
         SceneManager.LoadNow("Title");
         Assert.True(TestEngine.RunUntil(() => Scene == "LanguageSelect", 90), "stuck in " + Scene);
 

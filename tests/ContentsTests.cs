@@ -8,67 +8,18 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
-using Xunit.Sdk;
 using Info = ContentsDataManager.ContentsInfo;
+using static TestEngine;
 
 // Issue 8: contents are downloaded, installed, updated, deleted and launched, and the software update installs the
 // utilities, through the program's own classes against the server stand-in. Boots once to the home screen (registered
 // kiosk SGA0032N00099 of demo01, Korean); the tests then run in name order on that one kiosk.
-public sealed class ContentsFixture : IDisposable
+public sealed class ContentsFixture : ServerFixture
 {
-    public Running Server { get; }
-    private readonly string oldRedirect = Environment.GetEnvironmentVariable("UNITY_WEB_REDIRECT");
-    private readonly TextWriter oldOut = Console.Out;
-    private readonly StringWriter log = new StringWriter();
-
-    public ContentsFixture()
-    {
-        Server = StubServer.Start(StubServer.FreePort());
-        Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", Server.BaseAddress);
-        Console.SetOut(new Tee(oldOut, log));
-        TestEngine.NewRun();
-        var aes = new GameObject("aes").AddComponent<LibAES256>();
-        string json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src", "Assets", "Config", "ATSCheck.json"))
-            .Replace("\"SerialNumber\": \"\"", "\"SerialNumber\": \"SGA0032N00099\"").Replace("\"Language\": \"Not Select\"", "\"Language\": \"ko\"");
-        aes.Write(Path.Combine(Application.persistentDataPath, "ATS", "ats.bin"), json);
-        UnityEngine.Object.DestroyImmediate(aes.gameObject);
-        PlayerPrefs.SetString("WarningAgreedVersion", "3.0.0");
-        PlayerPrefs.Save();
-        SceneManager.LoadNow("Title");
-    }
-
-    public string Log
-    {
-        get { lock (log) return log.ToString(); }
-    }
-
-    public void Dispose()
-    {
-        Console.SetOut(oldOut);
-        Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", oldRedirect);
-        Engine.Init();
-        Server.Dispose();
-    }
-
-    private sealed class Tee : TextWriter
-    {
-        private readonly TextWriter a, b;
-        public Tee(TextWriter a, TextWriter b) { this.a = a; this.b = b; }
-        public override System.Text.Encoding Encoding => a.Encoding;
-        public override void Write(char value) { a.Write(value); lock (b) b.Write(value); }
-        public override void Write(string value) { a.Write(value); lock (b) b.Write(value); }
-        public override void WriteLine(string value) { a.WriteLine(value); lock (b) b.WriteLine(value); }
-    }
+    public ContentsFixture() : base("SGA0032N00099") { }
 }
 
-public sealed class ContentsOrder : ITestCaseOrderer
-{
-    public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase =>
-        testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
-}
-
-[TestCaseOrderer("ContentsOrder", "tests")]
+[TestCaseOrderer("ByName", "tests")]
 public class ContentsTests : IClassFixture<ContentsFixture>
 {
     private readonly ContentsFixture fx;
@@ -87,16 +38,6 @@ public class ContentsTests : IClassFixture<ContentsFixture>
         if (Display.gameObject.activeSelf) Display.gameObject.SetActive(false);
         if (NoticePanel.Instance.gameObject.activeSelf) NoticePanel.Instance.Hide();
         Field<TabController>(CommandPostPage.Instance, "tabController").Show(0);
-    }
-
-    private static T Field<T>(object o, string name)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(o);
-        }
-        throw new MissingFieldException(o.GetType().Name, name);
     }
 
     private static Info Content(string code) => CM.DataManager.MergeContents.First(c => c.contentCode == code);

@@ -10,79 +10,33 @@ using UnityEngine.Localization.Components;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
-using Xunit.Sdk;
+using static TestEngine;
 
 // Boots once to the home screen against the server stand-in (registered kiosk SGA0032N00099 = CX000001 of demo01,
 // Korean), then each test runs one job of the home screen's online panels through the program's own classes and the
 // player's click/key commands, in name order: the boot's attendance and notice popups come first.
-public sealed class OnlineFixture : IDisposable
+public sealed class OnlineFixture : ServerFixture
 {
-    public Running Server { get; }
-    private readonly string oldRedirect = Environment.GetEnvironmentVariable("UNITY_WEB_REDIRECT");
-    private readonly TextWriter oldOut = Console.Out;
-    private readonly StringWriter log = new StringWriter();
-
-    public OnlineFixture()
+    public OnlineFixture() : base("SGA0032N00099", state =>
     {
-        Server = StubServer.Start(StubServer.FreePort());
         // Three more paid contents the kiosk has not bought, for the coupon jobs.
         foreach (var (code, name) in new[] { ("game7101", "SWAT II"), ("game7102", "SWAT III"), ("game7103", "SWAT IV") })
         {
-            Server.State.Files[$"/callemex/download/zip/{code}/{code}_1.0.0.0.zip"] = ServerState.Zip(($"{code}/{code}.exe", "stand-in\n"), ($"{code}/version.txt", "1.0.0.0\n"));
-            Server.State.Contents.Add(new Content { Code = code, Ver = "1.0.0.0", Name = name, Kind = "paid", Item = "170000" + code.Substring(4), PriceKr = 11000, PriceEn = 9 });
+            state.Files[$"/callemex/download/zip/{code}/{code}_1.0.0.0.zip"] = ServerState.Zip(($"{code}/{code}.exe", "stand-in\n"), ($"{code}/version.txt", "1.0.0.0\n"));
+            state.Contents.Add(new Content { Code = code, Ver = "1.0.0.0", Name = name, Kind = "paid", Item = "170000" + code.Substring(4), PriceKr = 11000, PriceEn = 9 });
         }
         // Seven notices in all (one out of date): the list has two pages.
         for (int i = 4; i <= 7; i++)
-            Server.State.Notices.Add(new Notice { Id = i, Type = "notice", Priority = i, SkipOption = "none", StartDate = "2024-0" + i + "-01", EndDate = "2024-12-31",
+            state.Notices.Add(new Notice { Id = i, Type = "notice", Priority = i, SkipOption = "none", StartDate = "2024-0" + i + "-01", EndDate = "2024-12-31",
                 Title = new Dictionary<string, string> { ["kr"] = "지난 공지 " + i }, Content = new Dictionary<string, string> { ["kr"] = "내용 " + i } });
-        Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", Server.BaseAddress);
-        Console.SetOut(new Tee(oldOut, log));
-        TestEngine.NewRun();
-        var aes = new GameObject("aes").AddComponent<LibAES256>();
-        string json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src", "Assets", "Config", "ATSCheck.json"))
-            .Replace("\"SerialNumber\": \"\"", "\"SerialNumber\": \"SGA0032N00099\"").Replace("\"Language\": \"Not Select\"", "\"Language\": \"ko\"");
-        aes.Write(Path.Combine(Application.persistentDataPath, "ATS", "ats.bin"), json);
-        UnityEngine.Object.DestroyImmediate(aes.gameObject);
-        PlayerPrefs.SetString("WarningAgreedVersion", "3.0.0");
-        PlayerPrefs.Save();
-        SceneManager.LoadNow("Title");
-    }
+    })
+    { }
 
     public Device Kiosk => Server.State.ByPcb("SGA0032N00099");
     public User Owner => Server.State.UserById("demo01");
-
-    public string Log
-    {
-        get { lock (log) return log.ToString(); }
-    }
-
-    public void Dispose()
-    {
-        Console.SetOut(oldOut);
-        Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", oldRedirect);
-        Engine.Init();
-        Server.Dispose();
-    }
-
-    private sealed class Tee : TextWriter
-    {
-        private readonly TextWriter a, b;
-        public Tee(TextWriter a, TextWriter b) { this.a = a; this.b = b; }
-        public override System.Text.Encoding Encoding => a.Encoding;
-        public override void Write(char value) { a.Write(value); lock (b) b.Write(value); }
-        public override void Write(string value) { a.Write(value); lock (b) b.Write(value); }
-        public override void WriteLine(string value) { a.WriteLine(value); lock (b) b.WriteLine(value); }
-    }
 }
 
-public sealed class OnlineTestsOrderer : ITestCaseOrderer
-{
-    public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase =>
-        testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
-}
-
-[TestCaseOrderer("OnlineTestsOrderer", "tests")]
+[TestCaseOrderer("ByName", "tests")]
 public class OnlineTests : IClassFixture<OnlineFixture>
 {
     private readonly OnlineFixture fx;
@@ -94,16 +48,6 @@ public class OnlineTests : IClassFixture<OnlineFixture>
     }
 
     private static void Run(string command) => Player.Run(command);
-
-    private static T Field<T>(object o, string name)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(o);
-        }
-        throw new MissingFieldException(o.GetType().Name, name);
-    }
 
     private static T One<T>() where T : Component => Engine.Find<Component>(true).OfType<T>().First();
 

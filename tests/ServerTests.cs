@@ -9,76 +9,38 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
-using Xunit.Sdk;
+using static TestEngine;
 
 // The online jobs against the server stand-in, started here on a free loopback port. One kiosk boots once (Title,
 // Booting, home screen) and the tests then follow one owner in name order: the boot's services, the registration
 // notice's QR link, account info, unregistration, the pages' periodic product checks. Offline: ServerDownTests.
-public sealed class ServerKiosk : IDisposable
+public sealed class ServerKiosk : ServerFixture
 {
     public const string Serial = "SGA0032N00042";
-    public Running Server { get; }
-    public GameObject Registration => ServerTests.Field<Component>(NoticePanel.Instance, "registrationNotice").gameObject;
-    private readonly string oldRedirect = Environment.GetEnvironmentVariable("UNITY_WEB_REDIRECT");
-    private readonly TextWriter oldOut = Console.Out;
-    private readonly StringWriter output = new StringWriter();
+    public GameObject Registration => Field<Component>(NoticePanel.Instance, "registrationNotice").gameObject;
 
-    public ServerKiosk()
+    // A kiosk that still believes it is registered (the server says otherwise) and has its board version kept.
+    public ServerKiosk() : base(Serial, state =>
     {
-        Server = StubServer.Start(StubServer.FreePort());
-        lock (Server.State.Gate)
+        lock (state.Gate)
         {
             // No utility on offer, no attendance event, no notices: the boot ends on the registration notice.
-            var s = Server.State.Service;
+            var s = state.Service;
             s.Updater = s.FactoryReset = "";
             s.EventActive = false;
-            Server.State.Notices.Clear();
+            state.Notices.Clear();
             s.Timezone = "America/New_York";
             s.Offset = -5 * 3600;
-            Server.State.Devices.Add(new Device { PcbSerial = Serial, BetaCheck = 1 });
+            state.Devices.Add(new Device { PcbSerial = Serial, BetaCheck = 1 });
         }
-        Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", Server.BaseAddress);
-        Console.SetOut(new Tee(oldOut, output));
-        TestEngine.NewRun();
-        // A kiosk that still believes it is registered (the server says otherwise) and has its board version kept.
-        ServerTests.SeedAts(Serial, "\"UserID\": \"ghost\"", "\"Registration\": \"Success\"", "\"SerialVer\": \"425\"");
-        SceneManager.LoadNow("Title");
+    }, "\"UserID\": \"ghost\"", "\"Registration\": \"Success\"", "\"SerialVer\": \"425\"")
+    {
         TestEngine.RunUntil(() => SceneManager.GetActiveScene().name == "CommandPost" && NoticePanel.Instance.gameObject.activeInHierarchy
-            && Registration.activeInHierarchy && ServerTests.Field<TextMeshProUGUI>(Registration.GetComponent<Registration_Notice>(), "shortSerialText").text != "", 75);
-    }
-
-    public string Output
-    {
-        get { lock (output) return output.ToString(); }
-    }
-
-    public void Dispose()
-    {
-        Console.SetOut(oldOut);
-        Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", oldRedirect);
-        Engine.Init();
-        Server.Dispose();
-    }
-
-    private sealed class Tee : TextWriter
-    {
-        private readonly TextWriter a, b;
-        public Tee(TextWriter a, TextWriter b) { this.a = a; this.b = b; }
-        public override System.Text.Encoding Encoding => a.Encoding;
-        public override void Write(char value) { a.Write(value); lock (b) b.Write(value); }
-        public override void Write(string value) { a.Write(value); lock (b) b.Write(value); }
-        public override void WriteLine(string value) { a.WriteLine(value); lock (b) b.WriteLine(value); }
+            && Registration.activeInHierarchy && Field<TextMeshProUGUI>(Registration.GetComponent<Registration_Notice>(), "shortSerialText").text != "", 75);
     }
 }
 
-// Runs a class's tests in name order.
-public class ServerTestOrder : ITestCaseOrderer
-{
-    public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase => testCases.OrderBy(t => t.TestMethod.Method.Name);
-}
-
-[TestCaseOrderer("ServerTestOrder", "tests")]
+[TestCaseOrderer("ByName", "tests")]
 public class ServerTests : IClassFixture<ServerKiosk>
 {
     private readonly ServerKiosk fx;
@@ -108,7 +70,7 @@ public class ServerTests : IClassFixture<ServerKiosk>
         foreach (var page in new[] { "CALLEMEX.DefaultCheck.php", "CALLEMEX.FreeItemCheck.php", "CALLEMEX.BuyCheck.php", "CALLEMEX.GetAllContents.php",
             "CALLEMEX.GetUtilVer.php", "CALLEMEX.BetaStatus.php", "CALLEMEX_GetBetaCheck.php" })
         {
-            Assert.Contains("/" + page, fx.Output);
+            Assert.Contains("/" + page, fx.Log);
         }
         // The merged list holds the server's whole catalogue; the icons came from it (the server's 256x256 images).
         var merged = ContentsManager.Instance.DataManager.MergeContents.Select(c => c.contentCode).ToList();
@@ -205,29 +167,6 @@ public class ServerTests : IClassFixture<ServerKiosk>
 
     // ---- helpers ----
 
-    public static T Field<T>(object o, string name)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(o);
-        }
-        throw new MissingFieldException(o.GetType().Name, name);
-    }
-
-    // ats.bin from the shipped ATSCheck.json with the board's serial key, Korean, and the given "key": value pairs.
-    public static void SeedAts(string serial, params string[] pairs)
-    {
-        string json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src", "Assets", "Config", "ATSCheck.json"))
-            .Replace("\"SerialNumber\": \"\"", $"\"SerialNumber\": \"{serial}\"").Replace("\"Language\": \"Not Select\"", "\"Language\": \"ko\"");
-        foreach (var p in pairs) json = json.Replace(p.Substring(0, p.IndexOf(':') + 1) + " \"\"", p);
-        var aes = new GameObject("aes").AddComponent<LibAES256>();
-        aes.Write(Path.Combine(Application.persistentDataPath, "ATS", "ats.bin"), json);
-        UnityEngine.Object.DestroyImmediate(aes.gameObject);
-        PlayerPrefs.SetString("WarningAgreedVersion", "3.0.0");
-        PlayerPrefs.Save();
-    }
-
     // The text of the QR code an Image shows (as a phone's camera reads it).
     private static string Qr(UnityEngine.UI.Image image)
     {
@@ -291,15 +230,15 @@ public class ServerDownTests
         try
         {
             TestEngine.NewRun();
-            ServerTests.SeedAts(ServerKiosk.Serial);
+            TestEngine.SeedAts(ServerKiosk.Serial);
             SceneManager.LoadNow("Title");
             Assert.True(TestEngine.RunUntil(() => SceneManager.GetActiveScene().name == "CommandPost" && NoticePanel.Instance.gameObject.activeInHierarchy, 75),
                 "stuck in " + SceneManager.GetActiveScene().name);
             Assert.False(Global.Instance.isInternet);
             Assert.False(TimeSyncManager.Instance.IsTimezoneDetected);
             Assert.Equal(NoticePanel.NoticeCase.Alarm, NoticePanel.Instance.noticeCase);
-            var alarm = ServerTests.Field<Alarm_Notice>(NoticePanel.Instance, "alarm_Notice");
-            Assert.Equal(Alarm_Notice.AlarmCode.OfflineRegiPromotion, ServerTests.Field<Alarm_Notice.AlarmCode>(alarm, "alarmCode"));
+            var alarm = Field<Alarm_Notice>(NoticePanel.Instance, "alarm_Notice");
+            Assert.Equal(Alarm_Notice.AlarmCode.OfflineRegiPromotion, Field<Alarm_Notice.AlarmCode>(alarm, "alarmCode"));
             Assert.Equal("", ConfigManager.Instance.ReturnAtsValue(ConfigManager.ATSValue.ShortSerial));
             Assert.NotEmpty(ContentsManager.Instance.DataManager.MergeContents);
         }

@@ -20,14 +20,7 @@ public class HomeScreenFixture : IDisposable
     {
         Environment.SetEnvironmentVariable("CALLEMEX_WIFI_NETWORKS", null);
         Data = TestEngine.NewRun();
-        var aes = new GameObject("aes").AddComponent<LibAES256>();
-        string json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src", "Assets", "Config", "ATSCheck.json"))
-            .Replace("\"SerialNumber\": \"\"", "\"SerialNumber\": \"SGA0032N2401150001\"")
-            .Replace("\"Language\": \"Not Select\"", "\"Language\": \"ko\"");
-        aes.Write(Path.Combine(Application.persistentDataPath, "ATS", "ats.bin"), json);
-        UnityEngine.Object.DestroyImmediate(aes.gameObject);
-        PlayerPrefs.SetString("WarningAgreedVersion", Application.version);
-        PlayerPrefs.Save();
+        TestEngine.SeedAts("SGA0032N2401150001");
 
         SceneManager.LoadNow("Title");
         Assert.True(TestEngine.RunUntil(() => SceneManager.GetActiveScene().name == "CommandPost", 90), "stuck in " + SceneManager.GetActiveScene().name);
