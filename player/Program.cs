@@ -138,7 +138,11 @@ public static partial class Player
     {
         var canvas = new GameObject("Canvas", typeof(Canvas));
         canvas.SetActive(false);
-        foreach (var b in buttons) new GameObject(b, typeof(Image), typeof(Button), typeof(ButtonEvent)).transform.SetParent(canvas.transform, false);
+        foreach (var b in buttons)
+        {
+            var button = Btn(canvas, b);
+            Child(button, b + " Label", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TMP_Text>().text = b;
+        }
         var c = canvas.AddComponent(page);
         wire?.Invoke(c, name => canvas.transform.Find(name).gameObject);
         canvas.SetActive(true);
