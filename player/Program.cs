@@ -1,6 +1,6 @@
 // The start: plays the Unity player's part. It registers each scene the launcher loads as a short list of
-// root components (the scene files are not part of the sources), loads the first one, runs frames, and reads
-// commands from standard input: click NAME, key KEYCODE, type TEXT, wait SECONDS, show, quit.
+// root components (the scene files are not part of the sources), loads the first one, runs frames all the time, and
+// reads commands from standard input: click NAME, key KEYCODE, type TEXT, wait SECONDS, show, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -26,9 +26,11 @@ public static partial class Player
             while ((line = Console.ReadLine()) != null) commands.Add(line);
             commands.CompleteAdding();
         }) { IsBackground = true }.Start();
-        foreach (var line in commands.GetConsumingEnumerable())
+        // Frames run all the time, as in the Unity player; a command is applied at the frame after it arrives.
+        while (!commands.IsCompleted && !Engine.QuitRequested)
         {
-            if (!Run(line.Trim())) break;
+            if (!commands.TryTake(out var line)) Frames(0);
+            else if (!Run(line.Trim())) break;
         }
         Engine.Quit();
     }
