@@ -169,11 +169,13 @@ public static partial class Player
 
     // The home screen ("CommandPost"): a canvas with the panels the tab controller switches (0 home, 1 content
     // detail, 2 settings) and the server notice panels (they hide themselves in Awake; the detail is a sibling of
-    // the list, as a child would never wake). CommandPostPage sits on a child of the home panel, whose activeSelf
+    // the list, as a child would never wake; so is the software-update list, which the home page and the settings
+    // page both open). CommandPostPage sits on a child of the home panel, whose activeSelf
     // its click handler checks. The panels it holds are the scene-data stand-in's (the settings page is the one its
     // update display holds); set here is only what its code needs in a given shape: the names its click and focus
     // handlers switch on, arrays of three (tabs, top buttons, spawn points), a component on the scroll view's own
-    // object, the card prefab, its own spinner, and the panels that start switched off.
+    // object, the card prefab, its own spinner, and the panels that start switched off (its message list starts on:
+    // the code only closes it).
     private static void CommandPostScene()
     {
         Root("CommandPostManagers", typeof(WifiManager_PC), typeof(StorageManager));
@@ -217,6 +219,7 @@ public static partial class Player
         Btn(daily.gameObject, "Do not view again");
 
         var updateDisplay = Get<ContentsUpdateDisplay>(page, "contentsUpdateDisplay");
+        updateDisplay.transform.SetParent(canvas.transform, false);
         var setting = Get<SettingPage>(updateDisplay, "settingPage");
         setting.transform.SetParent(canvas.transform, false);
         Wire(setting, "commandpostCollection", home);
@@ -226,7 +229,7 @@ public static partial class Player
         Wire(detail, "contentDeatilCollection", detail.gameObject);
         Wire(Get<TabController>(page, "tabController"), "panels", new[] { home, detail.gameObject, setting.gameObject });
         foreach (var t in new[] { typeof(ServerNoticePanel), typeof(ServerNoticeDetail), typeof(ServerNoticeCollection) }) Child(canvas, t.Name, t);
-        foreach (var off in new Component[] { masterSlave, data, daily, updateDisplay, Get<Loading>(page, "loadingSpinner"), detail, setting }) off.gameObject.SetActive(false);
+        foreach (var off in new Component[] { masterSlave, daily, updateDisplay, Get<Loading>(page, "loadingSpinner"), detail, setting }) off.gameObject.SetActive(false);
         WireSettings(canvas, page);
         WireContents(canvas, page);
         WireOnlinePanels(canvas, page);

@@ -168,11 +168,13 @@ public class ContentsTests : IClassFixture<ContentsFixture>
     }
 
     // Software update: the list shows the utilities the server has newer (Updater, FactoryReset) and the contents to
-    // install; Select All takes the contents off, the Update Button installs the utilities with progress.
+    // install; Select All takes the contents off, the Update Button installs the utilities with progress. Opened from
+    // Settings (the boot opens the same list over the home panel); Back then returns home.
     [Fact]
     public void E_SoftwareUpdateInstallsTheUtilities()
     {
-        Display.gameObject.SetActive(true);
+        Player.Run("click Setup Button");
+        Player.Run("click Software Update Btn");
         Assert.True(TestEngine.RunUntil(() => Field<List<GameObject>>(Display, "listUpdate").Count > 0 && Display.transform.Find("Cancel").gameObject.activeInHierarchy, 20));
         var rows = Field<List<GameObject>>(Display, "listUpdate").Select(r => r.GetComponent<PrefabsContentsUpdate>()).ToList();
         Assert.Equal(new[] { "Updater (Required)", "FactoryReset (Required)" }, rows.Where(r => r.isUtility).Select(r => Field<TextMeshProUGUI>(r, "contentName").text));
@@ -196,6 +198,9 @@ public class ContentsTests : IClassFixture<ContentsFixture>
         Assert.Equal("1.0.1.0", UtilManager.Instance.getUtilInfo["Updater"]["Ver"].ToString());
         Assert.False(UtilManager.Instance.LastError);
         if (NoticePanel.Instance.gameObject.activeSelf) NoticePanel.Instance.Hide();
+        Assert.True(TestEngine.RunUntil(() => !Engine.Find<Loading>(false).Any(), 10), "spinner still on");
+        Player.Run("click Back Btn");
+        Assert.True(CommandPostPage.Instance.gameObject.activeInHierarchy);
     }
 
     // The USB path: this machine shows no removable drive, so the list is built from the server; UpdatePage's PC install

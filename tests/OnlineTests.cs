@@ -82,6 +82,8 @@ public class OnlineTests : IClassFixture<OnlineFixture>
         if (NoticePanel.Instance.gameObject.activeSelf) NoticePanel.Instance.Hide();
         if (!Home) Run("click ContentsDetails/Back");
         Assert.True(TestEngine.RunUntil(() => Home, 5));
+        // The message list takes the arcade keys until L or R closes it.
+        if (Field<DataDisplay>(CommandPostPage.Instance, "dataDisplay").gameObject.activeSelf) Run("key RightArrow");
     }
 
     private PrefabsContent Card(string name) =>
