@@ -52,6 +52,9 @@ public static partial class Player
                 }
                 GraphicRaycaster.NextClickTarget = target;
                 Input.QueueClick(target.transform.position);
+                // Unity's input module also presses a Button clicked on: its onClick listeners run.
+                while (Input.Pending) Frames(0);
+                target.GetComponent<Button>()?.OnPointerClick(null);
                 break;
             case "key":
                 Input.QueueKey(Enum.Parse<KeyCode>(arg, true));

@@ -1,4 +1,4 @@
-// The insides of the settings tab (SettingPage), its shutdown panel, and the network pages it opens
+// The insides of the settings tab (SettingPage), its shutdown panel, the device and sensor check pages, and the network pages it opens
 // (NetworkSetupPage → WifiSetupPage → WifiInputPage with its on-screen keyboard). As in CommandPostScene, only
 // what a scene file would set: the names the click and focus handlers switch on, arrays of the length the code
 // indexes, components on the right objects, labels (TMP text with a LocalizeStringEvent of the "Setting" table),
@@ -97,9 +97,75 @@ public static partial class Player
         WireNetworkSetup(network, wifi, setting, labels);
         WireWifiSetup(wifi, network, labels);
 
+        // Device check and sensor check pages: siblings of the settings page, switched off.
+        var deviceCheck = Child(canvas, "DeviceCheck", typeof(DeviceCheck)).GetComponent<DeviceCheck>();
+        var sensorCheck = Child(canvas, "SensorCheckPage", typeof(SensorCheckPage)).GetComponent<SensorCheckPage>();
+        Wire(setting, "deviceCheckCollection", deviceCheck.gameObject);
+        WireDeviceCheck(deviceCheck, sensorCheck, setting);
+        WireSensorCheck(sensorCheck, deviceCheck, setting);
+
         Set(setting, "localizeEvents", labels.ToArray());
         network.gameObject.SetActive(false);
         wifi.gameObject.SetActive(false);
+        deviceCheck.gameObject.SetActive(false);
+        sensorCheck.gameObject.SetActive(false);
+    }
+
+    // A page's buttons, named as its click handler switches on, in the order of its focus (its buttonEvents).
+    private static void Buttons(Component page, params (string field, string name)[] buttons)
+    {
+        Wire(page, "buttonEvents", buttons.Select(b =>
+        {
+            var go = Btn(page.gameObject, b.name);
+            Wire(page, b.field, go);
+            return go.GetComponent<ButtonEvent>();
+        }).ToArray());
+    }
+
+    // The device check page: the pages it switches to, its three buttons, the status texts it sets (named for `show`),
+    // and the install validation test's button, whose onClick the scene's listener points at the test.
+    private static void WireDeviceCheck(DeviceCheck device, SensorCheckPage sensor, SettingPage setting)
+    {
+        Wire(device, "settingCollection", setting.gameObject);
+        Wire(device, "commandPostCollection", Get<GameObject>(setting, "commandpostCollection"));
+        Wire(device, "sensorCheckCollection", sensor.gameObject);
+        Buttons(device, ("sensorCheckBtn", "Sensor Check"), ("backBtn", "Back"), ("gotoCpBtn", "GoToCp"));
+        foreach (var (field, name) in new[] { ("launcherVerText", "Launcher Version"), ("factoryResetVerText", "FactoryReset Version"),
+            ("updaterVerText", "Updater Version"), ("newmathDllVerText", "Sensor Math Version"), ("shortSerialText", "Short Serial"),
+            ("modelNameText", "Model"), ("spaceText", "Storage"), ("installedContents", "Installed Contents"), ("networkIpText", "IP Address"),
+            ("serialPortStatusText", "Board Status"), ("installTestResultText", "Install Test Result") })
+        {
+            Get<Component>(device, field).gameObject.name = name;
+        }
+        Btn(device.gameObject, "Install Validation Test").GetComponent<Button>().onClick.AddListener(device.OnClickInstallValidationTest);
+    }
+
+    // The sensor check page: the pages it switches to; its start, shooting and end pages; Left (device check), Middle
+    // (start, try again; its caption inside), Right (home); five shot marks, four sensor results and the texts it sets
+    // (named for `show`); the title and info its LocalizeStringEvents fill, on the start page.
+    private static void WireSensorCheck(SensorCheckPage sensor, DeviceCheck device, SettingPage setting)
+    {
+        Wire(sensor, "deviceCheckCollection", device.gameObject);
+        Wire(sensor, "commandPostCollection", Get<GameObject>(setting, "commandpostCollection"));
+        Buttons(sensor, ("leftBtn", "Left"), ("middleBtn", "Middle"), ("rightBtn", "Right"));
+        var caption = Get<Component>(sensor, "middleBtnText");
+        caption.transform.SetParent(Get<GameObject>(sensor, "middleBtn").transform, false);
+        caption.gameObject.name = "Middle Text";
+        var (start, shooting, end) = (Get<GameObject>(sensor, "startPage"), Get<GameObject>(sensor, "shootingPage"), Get<GameObject>(sensor, "shotEndPage"));
+        Wire(sensor, "shotImages", Enumerable.Range(1, 5).Select(i => Child(shooting, "Shot " + i, typeof(Image)).GetComponent<Image>()).ToArray());
+        Wire(sensor, "resultEffectImages", Enumerable.Range(1, 4).Select(i => Child(end, "Sensor " + i + " Detected")).ToArray());
+        Wire(sensor, "resultNumber", Enumerable.Range(1, 4).Select(i => Child(end, "Sensor " + i, typeof(Image)).GetComponent<Image>()).ToArray());
+        Get<Component>(sensor, "shotCountText").gameObject.name = "Shot Count";
+        Get<Component>(sensor, "shotResult").gameObject.name = "Shot Result";
+        Get<Component>(sensor, "resultText").gameObject.name = "Sensor Result";
+        Get<Component>(sensor, "resultText").transform.SetParent(end.transform, false);
+        foreach (var (field, name) in new[] { ("localizedTitleEvent", "Sensor Check Title"), ("localizedInfoEvent", "Sensor Check Info") })
+        {
+            var text = Get<Component>(sensor, field);
+            text.gameObject.AddComponent<TextMeshProUGUI>();
+            text.gameObject.name = name;
+            text.transform.SetParent(start.transform, false);
+        }
     }
 
     private static void WireNetworkSetup(NetworkSetupPage network, WifiSetupPage wifi, SettingPage setting, List<LocalizeStringEvent> labels)

@@ -361,4 +361,24 @@ public class SettingsTests : IClassFixture<HomeScreenFixture>
         Assert.NotEqual("Cafe-WiFi", WifiManager_PC.Instance.GetCurrentWifiSSID());
         Assert.DoesNotContain("Cafe-WiFi", NativeWifi.EnumerateProfileNames());
     }
+
+    // The device check page, then the sensor check: five board shots counted through their error codes, twice.
+    [Fact]
+    public void DeviceCheckShowsTheKioskAndTheSensorCheckNamesTheSensorThatMissed()
+    {
+        string L(string table, string key) => LocalizationSettings.StringDatabase.GetLocalizedString(table, key);
+        Settings();
+        Click("Device Check Btn");
+        Assert.Equal("CALLEMEX32", Text("Model"));
+        string board = L("DeviceCheck", SerialManager.Instance.isSensorConnect ? "Status_Connected" : "Status_NotConnected");
+        Assert.True(TestEngine.RunUntil(() => Text("Board Status") == board, 3), Text("Board Status"));
+        Click("Sensor Check");
+        foreach (var (masks, result) in new[] { (new[] { 15, 15, 7, 15, 15 }, L("SensorCheck", "Result_SensorPass")), (new[] { 7, 7, 7, 7, 7 }, "No. 4 " + L("SensorCheck", "Result_SensorError")) })
+        {
+            Click("Middle");
+            foreach (int mask in masks) SerialManager.Instance.DataParsing("{\"E1\":[0,0,0,0,25.0],\"EC\":" + mask + "}");
+            Assert.Equal(result, Text("Sensor Result"));
+        }
+        Click("Right");
+    }
 }

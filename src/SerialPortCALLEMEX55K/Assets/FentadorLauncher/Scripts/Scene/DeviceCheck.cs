@@ -70,6 +70,7 @@ public class DeviceCheck : MonoBehaviour
         if (tableOp.Status == AsyncOperationStatus.Succeeded && tableOp.Result != null)
         {
             LoadLocalizedStrings(tableOp.Result);
+            RefreshUI();
         }
 
         LocalizationSettings.SelectedLocaleChanged += OnLocaleChanged;
