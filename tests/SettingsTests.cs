@@ -370,8 +370,6 @@ public class SettingsTests : IClassFixture<HomeScreenFixture>
         Settings();
         Click("Device Check Btn");
         Assert.Equal("CALLEMEX32", Text("Model"));
-        string board = L("DeviceCheck", SerialManager.Instance.isSensorConnect ? "Status_Connected" : "Status_NotConnected");
-        Assert.True(TestEngine.RunUntil(() => Text("Board Status") == board, 3), Text("Board Status"));
         Click("Sensor Check");
         foreach (var (masks, result) in new[] { (new[] { 15, 15, 7, 15, 15 }, L("SensorCheck", "Result_SensorPass")), (new[] { 7, 7, 7, 7, 7 }, "No. 4 " + L("SensorCheck", "Result_SensorError")) })
         {

@@ -70,7 +70,6 @@ public class DeviceCheck : MonoBehaviour
         if (tableOp.Status == AsyncOperationStatus.Succeeded && tableOp.Result != null)
         {
             LoadLocalizedStrings(tableOp.Result);
-            RefreshUI();
         }
 
         LocalizationSettings.SelectedLocaleChanged += OnLocaleChanged;
