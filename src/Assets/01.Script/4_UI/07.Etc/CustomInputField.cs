@@ -60,6 +60,7 @@ public class CustomInputField : MonoBehaviour
             }
             else if (c == '\n' || c == '\r') // Enter
             {
+                if (submitOnEnter) Submit();
             }
             else
             {
