@@ -253,7 +253,7 @@ public class Serial_PC
         {            
             StringBuilder receivedData = new StringBuilder();
 
-            while (!threadExit)
+            while (!threadExit && serialPort != null && serialPort.IsOpen)
             {
                 try
                 {
