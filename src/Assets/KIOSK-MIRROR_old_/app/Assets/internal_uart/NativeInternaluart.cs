@@ -277,7 +277,10 @@ public class NativeInternaluart : MonoBehaviour
 
     public void StartScanWifi()
     {
-        nu.CallStatic("scanWifi");
+        if (nu != null)
+        {
+            nu.CallStatic("scanWifi");
+        }
     }
 
     public void Test(string _sMsg)
@@ -289,7 +292,10 @@ public class NativeInternaluart : MonoBehaviour
 
     public void ConnectWifi(string wifiName, string password)
     {
-        nu.CallStatic("ConnectWifi_Password", wifiName, password);
+        if (nu != null)
+        {
+            nu.CallStatic("ConnectWifi_Password", wifiName, password);
+        }
     }
 
     // wifi list _sMsg 처리
@@ -307,6 +313,10 @@ public class NativeInternaluart : MonoBehaviour
     // 현재 Wifi가 연결 됬는지?
     public bool WifiStatus()
     {
+        if (nu == null)
+        {
+            return false;
+        }
         return nu.CallStatic<bool>("GetWifiStatus");
     }
 
