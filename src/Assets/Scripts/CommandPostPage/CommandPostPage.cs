@@ -1466,7 +1466,7 @@ public class CommandPostPage : BasePage
                 return;
             }
 
-            RestoreFocusNearIndex(beforeList, beforeSpawn, oldIndex, oldName);
+            RestoreFocusNearIndex(GetCurrentList(), beforeSpawn, oldIndex, oldName);
             return;
         }
         else
@@ -1523,6 +1523,8 @@ public class CommandPostPage : BasePage
         if (list == null || list.Count == 0)
         {
             contentsSelectIndex = -1;
+            arcadeSelect = tabSelect == TabSelect.All ? ArcadeSelect.Tab_All
+                : tabSelect == TabSelect.Install ? ArcadeSelect.Tab_Install : ArcadeSelect.Tab_NotInstall;
             TabFocusOn(tabSelect);
             return;
         }
@@ -3166,7 +3168,7 @@ public class CommandPostPage : BasePage
         }
 
         //마지막에 현재 리스트로 다시 포커스 복구 + 페이지 갱신
-        RestoreFocusNearIndex(beforeList, beforeSpawn, oldIndex, oldName);
+        RestoreFocusNearIndex(GetCurrentList(), beforeSpawn, oldIndex, oldName);
         UpdatePagination(GetCurrentList());
     }
 
