@@ -267,17 +267,20 @@ public class ContentsTests : IClassFixture<ContentsFixture>
         Assert.False(Installed("game6"));
     }
 
-    [Fact]
-    public void H_InterruptedDownloadResumesWithRange()
+    // A whole file left in temp asks for a range past its end; the server's 416 starts that download again from the start.
+    [Theory]
+    [InlineData("game7", 2)]
+    [InlineData("game4", 1)]
+    public void H_InterruptedDownloadResumesWithRange(string code, int part)
     {
-        var target = Content("game7");
-        byte[] zip = fx.Server.State.Files[$"/callemex/download/zip/game7/game7_{target.contentVer}.zip"];
+        var target = Content(code);
+        byte[] zip = fx.Server.State.Files[$"/callemex/download/zip/{code}/{code}_{target.contentVer}.zip"];
         Directory.CreateDirectory(PathManager.Instance.foldertemp);
-        File.WriteAllBytes(target.GetZipPath(), zip.Take(zip.Length / 2).ToArray());
+        File.WriteAllBytes(target.GetZipPath(), zip.Take(zip.Length / part).ToArray());
         CM.DownloadContent(target);
-        Assert.True(TestEngine.RunUntil(() => !target.needInstall && Settled("game7"), 20), "not installed");
-        Assert.Contains($"Resume from byte {zip.Length / 2} for game7", fx.Log);
-        Assert.Equal(target.contentVer, InstalledVersion("game7"));
+        Assert.True(TestEngine.RunUntil(() => !target.needInstall && Settled(code), 20), "not installed");
+        Assert.Contains($"Resume from byte {zip.Length / part} for {code}", fx.Log);
+        Assert.Equal(target.contentVer, InstalledVersion(code));
     }
 }
 

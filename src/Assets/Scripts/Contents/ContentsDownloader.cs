@@ -275,7 +275,17 @@ public class ContentsDownloader
                     // ★ 실패/정체 → 다운로드된 용량 갱신 후 백오프 대기
                     if (File.Exists(localPath))
                     {
-                        downloadedBytes = new FileInfo(localPath).Length;
+                        if (appendMode && req.responseCode == 416)
+                        {
+                            // 요청 범위가 파일 끝을 넘음 → 기존 파일 삭제 후 처음부터
+                            try { File.Delete(localPath); } catch { }
+                            downloadedBytes = 0;
+                            totalBytes = 0;
+                        }
+                        else
+                        {
+                            downloadedBytes = new FileInfo(localPath).Length;
+                        }
                     }
 
                     resumeAttempt++;
