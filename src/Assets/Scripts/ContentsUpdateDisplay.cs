@@ -598,6 +598,8 @@ public class ContentsUpdateDisplay : MonoBehaviour
         {
             Debug.LogError("[ContentsUpdateDisplay] USB install failed, skip completion notice");
             
+            updatePage.gameObject.SetActive(false);
+            
             NoticePanel.Instance.gameObject.SetActive(true);
             NoticePanel.Instance.ChooseCase(NoticePanel.NoticeCase.Alarm);
             NoticePanel.Instance.AlarmCodeInput(Alarm_Notice.AlarmCode.UpdateError);
