@@ -235,6 +235,7 @@ public class Global : MonoBehaviour
         else if (Instance != this)
         {
             Destroy(this.gameObject);
+            return;
         }
         selectOS = SELECTOS.PC;
 
