@@ -24,6 +24,7 @@ public class PrefabsContent : MonoBehaviour
 
     private static readonly HashSet<string> _thumbLoading = new();
     private Coroutine _thumbRoutine = null;
+    private string _loadingKey = null;
 
     // 대문자 기준으로 하나라도 틀리면 실패
     private static readonly Dictionary<string, string> _nameConvert = new Dictionary<string, string>
@@ -92,6 +93,7 @@ public class PrefabsContent : MonoBehaviour
         {
             StopCoroutine(_thumbRoutine);
             _thumbRoutine = null;
+            ReleaseThumbLoading();
         }
 
         if (contentsInfo.cpSprite != null)
@@ -114,6 +116,15 @@ public class PrefabsContent : MonoBehaviour
         contentIcon.preserveAspect = true;
     }
 
+    private void ReleaseThumbLoading()
+    {
+        if (_loadingKey != null)
+        {
+            _thumbLoading.Remove(_loadingKey);
+            _loadingKey = null;
+        }
+    }
+
     IEnumerator EnsureThumbnailLoaded(ContentsDataManager.ContentsInfo info)
     {
         string key = info.contentCode;
@@ -122,6 +133,7 @@ public class PrefabsContent : MonoBehaviour
         if (isLoader)
         {
             _thumbLoading.Add(key);
+            _loadingKey = key;
 
             yield return ContentsManager.Instance.ThumbnailLoader.LoadThumbnail(
                 info,
@@ -129,6 +141,7 @@ public class PrefabsContent : MonoBehaviour
             );
 
             _thumbLoading.Remove(key);
+            _loadingKey = null;
         }
         else
         {
@@ -201,6 +214,7 @@ public class PrefabsContent : MonoBehaviour
         {
             StopCoroutine(_thumbRoutine);
             _thumbRoutine = null;
+            ReleaseThumbLoading();
         }
     }
 }
