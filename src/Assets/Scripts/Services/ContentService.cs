@@ -468,6 +468,7 @@ namespace ContentsUpdate
                 Debug.Log("[RefreshInstalled] OnContentsMerged complete");
 
                 ContentEvents.RaiseLoadComplete("Refresh");
+                onCompleted?.Invoke("Refresh");
 
                 Debug.Log("[RefreshInstalled] RaiseLoadComplete complete");
             }
