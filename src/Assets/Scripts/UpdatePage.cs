@@ -272,7 +272,7 @@ public class UpdatePage : MonoBehaviour
             Global.Instance.nowInstallCount = installCount;
 
             string displayName = item.GetDisplayName();
-            string gameKey = !string.IsNullOrEmpty(item.usbGameKey) ? item.usbGameKey : item.GetDisplayName().ToLower();
+            string gameKey = !string.IsNullOrEmpty(item.usbGameKey) ? item.usbGameKey : GetGameKeyFromDisplayName(displayName);
 
             downloadCount.text = $"{installCount} / {totalCount}";
             downloadInfo.text = string.Format(LocalizationSettings.StringDatabase.GetLocalizedString("UpdatePage", "Extracting"), displayName);
