@@ -39,6 +39,7 @@ public class ErrorPanel : MonoBehaviour
                 errorInfo.text = "Error Code 300";
                 break;
             case Global.ErrorCode.ERRORCODE_301:
+                errorInfo.text = "Error Code 301";
                 break;
             case Global.ErrorCode.ERRORCODE_500:
                 errorInfo.text = "Error Code 500";
