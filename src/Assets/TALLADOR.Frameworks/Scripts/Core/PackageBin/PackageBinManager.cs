@@ -71,8 +71,11 @@ public class PackageBinManager
         {
             Debug.LogError($"패키지 BIN 로드/동기화 오류: {ex}");
             // 실패해도 앱 진행에 문제 없도록 최소 JSON을 보장
-            packageBinJson = new JObject { ["NewVersion"] = true, ["jtbc"] = new JArray() };
-            Save();
+            if (packageBinJson == null)
+            {
+                packageBinJson = new JObject { ["NewVersion"] = true, ["jtbc"] = new JArray() };
+                Save();
+            }
         }
     }
     
