@@ -153,6 +153,11 @@ public class DllUpdateService
             string destNewMathDllPath = System.IO.Path.Combine(PathManager.Instance.sensorDllPath, "NewMath.dll");
             string destDllVerPath = System.IO.Path.Combine(PathManager.Instance.sensorDllPath, "DllVer.txt");
 
+            if (!File.Exists(newMathDllPath) || !File.Exists(dllVerPath))
+            {
+                throw new FileNotFoundException("NewMath files not found in extracted package");
+            }
+
             // 대상 폴더에 동일한 파일이 있으면 삭제
             if (File.Exists(destNewMathDllPath))
             {
@@ -178,6 +183,10 @@ public class DllUpdateService
         catch (Exception ex)
         {
             Debug.LogError("DLL 압축 해제 오류: " + ex.Message);            
+            if (!File.Exists(Path.Combine(PathManager.Instance.sensorDllPath, "NewMath.dll")))
+            {
+                CopyAndExtractDll(PathManager.Instance.sensorDllPath);
+            }
         }        
     }
 
