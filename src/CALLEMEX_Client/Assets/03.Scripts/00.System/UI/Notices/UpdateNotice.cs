@@ -97,14 +97,14 @@ public class UpdateNotice : BaseNotice
     }
     public void ContentNameInput(ContentsDataManager.ContentsInfo content)
     {
-        int installedVer = int.Parse(content.installedVer.Replace(".", ""));
+        System.Version installedVer = new System.Version(content.installedVer);
 
         var serverList = ContentsManager.Instance.CheckInfoDownloadContents();
         for (int i = 0; i < serverList.Count; i++)
         {
             if (serverList[i].contentCode == content.contentCode)
             {
-                int serverVer = int.Parse(serverList[i].contentVer.Replace(".", ""));
+                System.Version serverVer = new System.Version(serverList[i].contentVer);
                 if (serverVer <= installedVer)
                 {
                     break;
