@@ -233,7 +233,12 @@ public class ContentsThumbnailLoader
             bool downloaded = false;
             
             // 서버 끊김 쿨다운 시간일 경우에는 서버 호출 X(할일들이 너무 많음)
-            if (NetworkLooksDown) { onLoaded?.Invoke(null); continue; }
+            if (NetworkLooksDown)
+            {
+                if (File.Exists(finalPath)) LoadFromDisk(finalPath, info, displayName, onLoaded);
+                else onLoaded?.Invoke(null);
+                continue;
+            }
 
             // 업로드할 이미지 이름 리스트 (2종류 경우)
             List<string> APKImages = new List<string> { uploadUri1, uploadUri2 };
@@ -320,7 +325,11 @@ public class ContentsThumbnailLoader
                 if (timedOut[0]) { MarkNetworkDown(); break; }
             }
 
-            if (!downloaded) onLoaded?.Invoke(null);
+            if (!downloaded)
+            {
+                if (File.Exists(finalPath)) LoadFromDisk(finalPath, info, displayName, onLoaded);
+                else onLoaded?.Invoke(null);
+            }
         }
         if (forceServer)
         {
@@ -374,8 +383,9 @@ public class ContentsThumbnailLoader
 
             if (isMaster)
             {
-                cpName = info.contentName.Replace("(MASTER)", " Network").Trim();
-                netName = info.contentName.Replace("(MASTER)", "(MASTER) NET").Trim();
+                string baseName = info.contentName.Replace("(MASTER)", "").Trim();
+                cpName = baseName + " Network";
+                netName = baseName + "(MASTER) NET";
 
                 // displayName이 지금 로드한 이미지 파일명인 displayName에 맞게 필드 매칭
                 // displayName == cpName 그래픽(Network) 전용 파일, displayName == netName 슬레이브 연결 아이콘 파일
@@ -388,7 +398,7 @@ public class ContentsThumbnailLoader
             }
             else if (isSlave)
             {   
-                netName = info.contentName + " NET";
+                netName = info.contentName.Replace("(SLAVE)", "").Trim().Replace("(slave)", "").Trim() + "(SLAVE) NET";
                 if (displayName == netName)
                     info.masterslaveSprite = sprite;
                 else
