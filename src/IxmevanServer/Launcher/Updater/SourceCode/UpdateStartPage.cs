@@ -72,6 +72,7 @@ public class UpdateStartPage : MonoBehaviour
         // Launcher 폴더가 존재하는지 확인
         if (Directory.Exists(PathManager.Instance.launcherPath))
         {
+            bool backupMoveStarted = false;
             // 기존 launcher 파일 백업
             try
             {
@@ -85,6 +86,7 @@ public class UpdateStartPage : MonoBehaviour
                 Directory.CreateDirectory(oldVersionLauncherPath);
 
                 // Launcher 폴더의 모든 파일을 OldVersion으로 이동
+                backupMoveStarted = true;
                 foreach (string file in Directory.GetFiles(PathManager.Instance.launcherPath))
                 {
                     string fileName = Path.GetFileName(file);
@@ -115,6 +117,24 @@ public class UpdateStartPage : MonoBehaviour
             catch (Exception ex)
             {
                 Log($"[PC] Backup failed: {ex.Message}");
+                if (backupMoveStarted)
+                {
+                    try
+                    {
+                        foreach (string file in Directory.GetFiles(oldVersionLauncherPath))
+                        {
+                            File.Move(file, Path.Combine(PathManager.Instance.launcherPath, Path.GetFileName(file)));
+                        }
+                        foreach (string dir in Directory.GetDirectories(oldVersionLauncherPath))
+                        {
+                            Directory.Move(dir, Path.Combine(PathManager.Instance.launcherPath, Path.GetFileName(dir)));
+                        }
+                    }
+                    catch (Exception restoreEx)
+                    {
+                        Log($"[PC] Restore failed: {restoreEx.Message}");
+                    }
+                }
                 DeleteUpdateFile(launcherZipTemp, "launcher.zip");
                 GameManager.instance.isUpdateFailed = true;
                 GameManager.instance.updaterState = GameManager.UpdaterState.END;
