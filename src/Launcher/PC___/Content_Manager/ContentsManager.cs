@@ -1122,7 +1122,7 @@ public class ContentsManager : JobQueueRunner
         // 작업 중(설치/다운로드 대기·진행)인 콘텐츠는 삭제하지 않는다
         foreach (var t in targets)
         {
-            if (IsPending(t.contentCode) || (Downloader != null && Downloader.IsDownloading(t)))
+            if (IsPending(t.contentCode) || (Downloader != null && Downloader.IsDownloading(t)) || IsInstallingFor(t.contentCode))
             {
                 Debug.LogWarning($"[DeleteContent] '{t.contentName}' 작업 중이므로 삭제 불가");
                 yield break;
