@@ -126,8 +126,7 @@ public class LibAES256 : MonoBehaviour
     public void Write(string path, byte[] data)
     {
         byte[] encrypted = EncryptBytes(data);
-        string base64Data = ByteToString(encrypted);
-        System.IO.File.WriteAllText(path, base64Data);
+        System.IO.File.WriteAllBytes(path, encrypted);
     }
     public string ReadText(byte[] bytes)
     {
