@@ -62,7 +62,7 @@ public class OnscreenKeyboardToggler : MonoBehaviour
             return;
         }
 
-        bool hardKb = WindowsHasRealHardwareKeyboard();
+        bool hardKb = (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor) && WindowsHasRealHardwareKeyboard();
         keyboardContainer.SetActive(!hardKb);
         Debug.Log($"[OKT][Windows] realHardwareKeyboard={hardKb} → OnScreen.SetActive({!hardKb})");
     }
