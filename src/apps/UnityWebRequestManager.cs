@@ -204,7 +204,7 @@ public class UnityWebRequestManager : MonoBehaviour
             }
             else
             {
-                onSuccess?.Invoke(req.downloadHandler.text);
+                onSuccess?.Invoke(System.IO.File.ReadAllText(path));
                 req.Dispose();
             }
         }
