@@ -297,8 +297,8 @@ public class ContentsDetails : MonoBehaviour
         {
             if (temp[index].contentCode == contentInfo.contentCode)
             {
-                int downloadVersion = int.Parse(temp[index].contentVer.Replace(".", ""));
-                int selectVersion = int.Parse(contentInfo.contentVer.Replace(".", ""));
+                Version downloadVersion = new Version(temp[index].contentVer);
+                Version selectVersion = new Version(contentInfo.contentVer);
 
                 if (downloadVersion > selectVersion)
                 {
@@ -312,6 +312,7 @@ public class ContentsDetails : MonoBehaviour
                 }
             }
         }
+        isNeedUpdate = isUpdateContent;
         bool needButton = !contentInfo.needInstall;
         if (isMasterSlavePage)
         {
