@@ -52,6 +52,10 @@ public class Serial
                 {
                     listSerialPorts[i].Close();
                 }
+                for (int i = 0; i < listReadSerialThread.Count; ++i)
+                {
+                    listReadSerialThread[i].Abort();
+                }
                 listSerialPorts = new List<SerialPort>();
                 listReadSerialThread = new List<Thread>();
                 portNames = SerialPort.GetPortNames();
