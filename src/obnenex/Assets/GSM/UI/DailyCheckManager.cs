@@ -990,6 +990,7 @@ public class DailyCheckManager : MonoBehaviour
 
     public IEnumerator CheckCouponStatusAsync()
     {
+        while (_isCouponChecking) yield return null;
         bool done = false;
         CheckCouponStatus(
             _ => done = true,
