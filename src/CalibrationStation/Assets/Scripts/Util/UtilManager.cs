@@ -320,8 +320,8 @@ public class UtilManager : MonoBehaviour
         else if (!string.IsNullOrEmpty(updaterVer) && !string.IsNullOrEmpty(updaterServerVer))
         {
             bool tMis =
-                int.Parse(updaterVer.Replace(".", "")) <
-                int.Parse(updaterServerVer.Replace(".", ""));
+                new Version(updaterVer) <
+                new Version(updaterServerVer);
 
             if (tMis)
             {
@@ -350,8 +350,8 @@ public class UtilManager : MonoBehaviour
         else if (!string.IsNullOrEmpty(factoryVer) && !string.IsNullOrEmpty(factoryServerVer))
         {
             bool fMis =
-                int.Parse(factoryVer.Replace(".", "")) <
-                int.Parse(factoryServerVer.Replace(".", ""));
+                new Version(factoryVer) <
+                new Version(factoryServerVer);
 
             if (fMis)
             {
@@ -371,9 +371,9 @@ public class UtilManager : MonoBehaviour
 
         if (!string.IsNullOrEmpty(launcherServerVer) && !string.IsNullOrEmpty(launcherUrl))
         {
-            int n = int.Parse(launcherServerVer.Replace(".", ""));
+            Version n = new Version(launcherServerVer);
 
-            if (int.Parse(Application.version.Replace(".", "")) < n)
+            if (new Version(Application.version) < n)
             {
                 Global.Instance.launcherNeedInstall = true;
                 AddOrReplaceInstall("Launcher", launcherServerVer);
