@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Info = ContentsDataManager.ContentsInfo;
 
-// Issue 3: a downloaded foldertemp/{code}.zip is installed to gamesPath/{code}/{code}.
+// A downloaded foldertemp/{code}.zip is installed to gamesPath/{code}/{code}.
 // Success is reported through ContentsManager.ApkDownloadComplete, which needs the booted program
 // (Global); here the installer runs alone and the tests look at the files and at InstallFailed.
 public class ContentsInstallerTests

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Info = ContentsDataManager.ContentsInfo;
 
-// Issue 2: the catalogue list merged from the server's all/default/free/buy lists and the installed contents.
+// The catalogue list merged from the server's all/default/free/buy lists and the installed contents.
 public class ContentsMergerTests
 {
     private const string All = "{\"package\":[" +

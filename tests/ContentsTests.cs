@@ -11,7 +11,7 @@ using Xunit;
 using Info = ContentsDataManager.ContentsInfo;
 using static TestEngine;
 
-// Issue 8: contents are downloaded, installed, updated, deleted and launched, and the software update installs the
+// Contents are downloaded, installed, updated, deleted and launched, and the software update installs the
 // utilities, through the program's own classes against the server stand-in. Boots once to the home screen (registered
 // kiosk SGA0032N00099 of demo01, Korean); the tests then run in name order on that one kiosk.
 public sealed class ContentsFixture : ServerFixture

@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 2: the AES files, the shipped Config resources, the server package lists, downloaded zips.
+// The AES files, the shipped Config resources, the server package lists, downloaded zips.
 public class DataTests
 {
     private static LibAES256 NewAes()

@@ -1,6 +1,6 @@
 using Xunit;
 
-// Issue 3: the Wi-Fi page's own keyboard composes Hangul from the jamo keys.
+// The Wi-Fi page's own keyboard composes Hangul from the jamo keys.
 public class HangulComposerTests
 {
     private static HangulComposer Typed(string keys)

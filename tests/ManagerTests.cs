@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Localization.Settings;
 using Xunit;
 
-// Issue 3: settings kept in setting.bin, the launcher's folders, the string tables' load event.
+// Settings kept in setting.bin, the launcher's folders, the string tables' load event.
 public class ManagerTests
 {
     // What Global's Awake sets up before ConfigManager reads the settings.

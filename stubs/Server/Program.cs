@@ -222,7 +222,7 @@ namespace CallemexServer
 namespace CallemexServer
 {
     /// <summary>Every endpoint the launcher calls, by path (PHP pages by file name: the same page under another host or
-    /// under 3.0_Test answers the same). Field names and answer shapes follow the calling code (shared/GAPS.md §4.1).</summary>
+    /// under 3.0_Test answers the same). Field names and answer shapes follow the calling code.</summary>
     public class Routes
     {
         private const string ContentsServer = "https://contents-server.example/callemex";
