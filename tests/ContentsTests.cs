@@ -67,6 +67,8 @@ public class ContentsTests : IClassFixture<ContentsFixture>
             Field<TabController>(CommandPostPage.Instance, "tabController").Show(1);
             detail.GetContentDetail(aiming);
             Assert.True(TestEngine.RunUntil(() => Field<GameObject>(detail, "longBtn").activeInHierarchy, 5));
+            // The shop's item image (800x1200 here) is shown in the detail.
+            Assert.True(TestEngine.RunUntil(() => Field<UnityEngine.UI.Image>(detail, "pngImg").sprite?.texture.height == 1200, 10), "no item image");
             Player.Run("click Long Button");
             Assert.True(TestEngine.RunUntil(() => !aiming.needInstall && Settled("game100"), 20), "not installed");
         }
@@ -94,23 +96,25 @@ public class ContentsTests : IClassFixture<ContentsFixture>
         TestEngine.RunUntil(() => false, 0.6); // ContentsManager drops a second install report of one content within 0.5 s
         lock (fx.Server.State.Gate)
         {
-            fx.Server.State.ByCode("game14").Ver = "1.0.5.0";
-            fx.Server.State.Files["/callemex/download/zip/game14/game14_1.0.5.0.zip"] = ServerState.Zip(("game14/game14.exe", ServerState.Exe("game14", "1.0.5.0", "FLIPFLOP 1.0.5.0")));
+            fx.Server.State.ByCode("game14").Ver = "1.0.5.10";
+            fx.Server.State.Files["/callemex/download/zip/game14/game14_1.0.5.10.zip"] = ServerState.Zip(("game14/game14.exe", ServerState.Exe("game14", "1.0.5.10", "FLIPFLOP 1.0.5.10")));
         }
         bool done = false;
         CM.StartCoroutine(Done(StartUpManager.Instance.RunOnlineUpdateCheck(SerialManager.Instance.serialKey, null), () => done = true));
         Assert.True(TestEngine.RunUntil(() => done, 20));
         flip = Content("game14");
         Assert.True(flip.needUpdate);
-        Assert.Contains(CM.CheckInfoDownloadContents(), c => c.contentCode == "game14" && c.contentVer == "1.0.5.0");
+        Assert.Contains(CM.CheckInfoDownloadContents(), c => c.contentCode == "game14" && c.contentVer == "1.0.5.10");
 
         NoticePanel.Instance.gameObject.SetActive(true);
         NoticePanel.Instance.ChooseCase(NoticePanel.NoticeCase.UpdateNotice);
         NoticePanel.Instance.UpdateNoticeContentNameInput(flip);
         Assert.True(TestEngine.RunUntil(() => Engine.Find<GameObject>(false).Any(g => g.name == "Notice Ok Button"), 5));
         Player.Run("click Notice Ok Button");
-        Assert.True(TestEngine.RunUntil(() => InstalledVersion("game14") == "1.0.5.0" && Settled("game14"), 20), "not updated");
-        Assert.Contains(CM.BinManager.LoadInstalledContents(), c => c.contentCode == "game14" && c.contentVer == "1.0.5.0");
+        Assert.True(TestEngine.RunUntil(() => InstalledVersion("game14") == "1.0.5.10" && Settled("game14"), 20), "not updated");
+        Assert.Contains(CM.BinManager.LoadInstalledContents(), c => c.contentCode == "game14" && c.contentVer == "1.0.5.10");
+        // A restart reads the version from the installed exe again, whole.
+        Assert.Contains(new PackageBinManager().LoadInstalledContents(), c => c.contentCode == "game14" && c.contentVer == "1.0.5.10");
     }
 
     private static System.Collections.IEnumerator Done(System.Collections.IEnumerator routine, Action then)

@@ -632,6 +632,8 @@ public class ContentsDetails : MonoBehaviour
         byte[] data = File.ReadAllBytes(tempFilePath);
         Texture2D texture2 = new Texture2D(2, 2);
         texture2.LoadImage(data);
+        pngImg.sprite = Sprite.Create(texture2, new Rect(0f, 0f, texture2.width, texture2.height), new Vector2(0.5f, 0.5f));
+        pngImg.SetNativeSize();
         contentsView.SetActive(true);
         ScrollToTop();
     }
@@ -1987,6 +1989,8 @@ public class ContentsDetails : MonoBehaviour
 
     public void SetItemTexture(Texture2D tex)
     {
+        pngImg.sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+        pngImg.SetNativeSize();
     }
 
     public void SetIconSprite(Sprite sprite)

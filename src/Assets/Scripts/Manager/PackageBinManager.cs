@@ -492,7 +492,7 @@ public class PackageBinManager
     string GetFileVersion(string path)
     {
         string ver = System.Diagnostics.FileVersionInfo.GetVersionInfo(path).FileVersion;
-        ver = ver.Substring(0, ver.LastIndexOf('.') + 2);
+        ver = System.Text.RegularExpressions.Regex.Match(ver, @"^\d+(\.\d+)*").Value;
 
         return ver;
     }
