@@ -632,8 +632,7 @@ public class ContentsDetails : MonoBehaviour
         byte[] data = File.ReadAllBytes(tempFilePath);
         Texture2D texture2 = new Texture2D(2, 2);
         texture2.LoadImage(data);
-        pngImg.sprite = Sprite.Create(texture2, new Rect(0f, 0f, texture2.width, texture2.height), new Vector2(0.5f, 0.5f));
-        pngImg.SetNativeSize();
+        SetItemTexture(texture2);
         contentsView.SetActive(true);
         ScrollToTop();
     }
